@@ -1,0 +1,161 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using soldavik.Api;
+using soldavik.Models;
+using soldavik.Utils;
+using System;
+using System.Collections.ObjectModel;
+using System.Threading.Tasks;
+using System.Windows;
+
+namespace soldavik.Common
+{
+    public class BackgroundMusicViewModel :ViewModelBase
+    {
+        public ObservableCollection<BackgroundMusicModel> backgroundMusicDatas1 { get; set; } = new ObservableCollection<BackgroundMusicModel>();
+        public ObservableCollection<BackgroundMusicModel> backgroundMusicDatas2 { get; set; } = new ObservableCollection<BackgroundMusicModel>();
+        public ObservableCollection<BackgroundMusicModel> backgroundMusicDatas3 { get; set; } = new ObservableCollection<BackgroundMusicModel>();
+        public ObservableCollection<BackgroundMusicModel> backgroundMusicDatas4 { get; set; } = new ObservableCollection<BackgroundMusicModel>();
+        public ObservableCollection<BackgroundMusicModel> backgroundMusicDatas5 { get; set; } = new ObservableCollection<BackgroundMusicModel>();
+        public ObservableCollection<BackgroundMusicModel> backgroundMusicDatas6 { get; set; } = new ObservableCollection<BackgroundMusicModel>();
+        public ObservableCollection<BackgroundMusicModel> backgroundMusicDatas7 { get; set; } = new ObservableCollection<BackgroundMusicModel>();
+        public ObservableCollection<BackgroundMusicModel> backgroundMusicDatas8 { get; set; } = new ObservableCollection<BackgroundMusicModel>();
+        public ObservableCollection<BackgroundMusicModel> backgroundMusicDatas9 { get; set; } = new ObservableCollection<BackgroundMusicModel>();
+        public ObservableCollection<BackgroundMusicModel> backgroundMusicDatas10 { get; set; } = new ObservableCollection<BackgroundMusicModel>();
+        public ObservableCollection<BackgroundMusicModel> backgroundMusicDatas11 { get; set; } = new ObservableCollection<BackgroundMusicModel>();
+        public ObservableCollection<BackgroundMusicModel> backgroundMusicDatas12 { get; set; } = new ObservableCollection<BackgroundMusicModel>();
+        public BackgroundMusicViewModel()
+        {
+            initBackgroundMusicDatas();
+        }
+
+        private async void initBackgroundMusicDatas()
+        {
+            
+            string data1 =  UserInfo.GetSettingString("BackgroundMusicDatas1");
+            if (data1 !="" && data1!=null)
+            {
+                var jsonDarry1 = (JArray)JsonConvert.DeserializeObject(UserInfo.GetSettingString("BackgroundMusicDatas1"));
+                backgroundMusicDatas1 = jsonDarry1.ToObject<ObservableCollection<BackgroundMusicModel>>();
+                var jsonDarry2 = (JArray)JsonConvert.DeserializeObject(UserInfo.GetSettingString("BackgroundMusicDatas2"));
+                backgroundMusicDatas2 = jsonDarry2.ToObject<ObservableCollection<BackgroundMusicModel>>();
+                var jsonDarry3 = (JArray)JsonConvert.DeserializeObject(UserInfo.GetSettingString("BackgroundMusicDatas3"));
+                backgroundMusicDatas3 = jsonDarry3.ToObject<ObservableCollection<BackgroundMusicModel>>();
+                var jsonDarry4 = (JArray)JsonConvert.DeserializeObject(UserInfo.GetSettingString("BackgroundMusicDatas4"));
+                backgroundMusicDatas4 = jsonDarry4.ToObject<ObservableCollection<BackgroundMusicModel>>();
+                var jsonDarry5 = (JArray)JsonConvert.DeserializeObject(UserInfo.GetSettingString("BackgroundMusicDatas5"));
+                backgroundMusicDatas5 = jsonDarry5.ToObject<ObservableCollection<BackgroundMusicModel>>();
+                var jsonDarry6 = (JArray)JsonConvert.DeserializeObject(UserInfo.GetSettingString("BackgroundMusicDatas6"));
+                backgroundMusicDatas6 = jsonDarry6.ToObject<ObservableCollection<BackgroundMusicModel>>();
+                var jsonDarry7 = (JArray)JsonConvert.DeserializeObject(UserInfo.GetSettingString("BackgroundMusicDatas7"));
+                backgroundMusicDatas7 = jsonDarry7.ToObject<ObservableCollection<BackgroundMusicModel>>();
+                var jsonDarry8 = (JArray)JsonConvert.DeserializeObject(UserInfo.GetSettingString("BackgroundMusicDatas8"));
+                backgroundMusicDatas8 = jsonDarry8.ToObject<ObservableCollection<BackgroundMusicModel>>();
+                var jsonDarry9 = (JArray)JsonConvert.DeserializeObject(UserInfo.GetSettingString("BackgroundMusicDatas9"));
+                backgroundMusicDatas9 = jsonDarry9.ToObject<ObservableCollection<BackgroundMusicModel>>();
+                var jsonDarry10 = (JArray)JsonConvert.DeserializeObject(UserInfo.GetSettingString("BackgroundMusicDatas10"));
+                backgroundMusicDatas10 = jsonDarry10.ToObject<ObservableCollection<BackgroundMusicModel>>();
+                var jsonDarry11 = (JArray)JsonConvert.DeserializeObject(UserInfo.GetSettingString("BackgroundMusicDatas11"));
+                backgroundMusicDatas11 = jsonDarry11.ToObject<ObservableCollection<BackgroundMusicModel>>();
+                var jsonDarry12 = (JArray)JsonConvert.DeserializeObject(UserInfo.GetSettingString("BackgroundMusicDatas12"));
+                backgroundMusicDatas12 = jsonDarry12.ToObject<ObservableCollection<BackgroundMusicModel>>();
+            }
+            else
+            {
+                JObject ret = await RequestApi.queryOnlineMusicList(null);
+                JObject BgmDatas = ret;
+                await Task.Run(() => { 
+                    Application.Current.Dispatcher.Invoke(()=> {
+                        
+                        JToken BgmItems =(JToken) BgmDatas["items"];
+                        //1轻松休闲
+                        foreach (JObject item in (JArray)BgmItems[0]["item"])
+                        {
+                            BackgroundMusicModel model = new BackgroundMusicModel(item["id"].ToString(), item["name"].ToString(), item["url"].ToString(),false);
+                            backgroundMusicDatas1.Add(model);
+                        }
+                        //2抒情悠扬
+                        foreach (JObject item in (JArray)BgmItems[1]["item"])
+                        {
+                            BackgroundMusicModel model = new BackgroundMusicModel(item["id"].ToString(), item["name"].ToString(), item["url"].ToString(),false);
+                            backgroundMusicDatas2.Add(model);
+                        }
+                        //3运动节奏
+                        foreach (JObject item in (JArray)BgmItems[2]["item"])
+                        {
+                            BackgroundMusicModel model = new BackgroundMusicModel(item["id"].ToString(), item["name"].ToString(), item["url"].ToString(),false);
+                            backgroundMusicDatas3.Add(model);
+                        }
+                        //4温暖治愈
+                        foreach (JObject item in (JArray)BgmItems[3]["item"])
+                        {
+                            BackgroundMusicModel model = new BackgroundMusicModel(item["id"].ToString(), item["name"].ToString(), item["url"].ToString(),false);
+                            backgroundMusicDatas4.Add(model);
+                        }
+                        //5新闻资讯
+                        foreach (JObject item in (JArray)BgmItems[4]["item"])
+                        {
+                            BackgroundMusicModel model = new BackgroundMusicModel(item["id"].ToString(), item["name"].ToString(), item["url"].ToString(),false);
+                            backgroundMusicDatas5.Add(model);
+                        }
+                        //6科技未来
+                        foreach (JObject item in (JArray)BgmItems[5]["item"])
+                        {
+                            BackgroundMusicModel model = new BackgroundMusicModel(item["id"].ToString(), item["name"].ToString(), item["url"].ToString(),false);
+                            backgroundMusicDatas6.Add(model);
+                        }
+                        //7悬疑紧张
+                        foreach (JObject item in (JArray)BgmItems[6]["item"])
+                        {
+                            BackgroundMusicModel model = new BackgroundMusicModel(item["id"].ToString(), item["name"].ToString(), item["url"].ToString(),false);
+                            backgroundMusicDatas7.Add(model);
+                        }
+                        //8浪漫
+                        foreach (JObject item in (JArray)BgmItems[7]["item"])
+                        {
+                            BackgroundMusicModel model = new BackgroundMusicModel(item["id"].ToString(), item["name"].ToString(), item["url"].ToString(),false);
+                            backgroundMusicDatas8.Add(model);
+                        }
+                        //9广告背景
+                        foreach (JObject item in (JArray)(BgmItems[8]["item"]))
+                        {
+                            BackgroundMusicModel model = new BackgroundMusicModel(item["id"].ToString(), item["name"].ToString(), item["url"].ToString(),false);
+                            backgroundMusicDatas9.Add(model);
+                        }
+                        //10美食风格
+                        foreach (JObject item in (JArray)(BgmItems[9]["item"]))
+                        {
+                            BackgroundMusicModel model = new BackgroundMusicModel(item["id"].ToString(), item["name"].ToString(), item["url"].ToString(),false);
+                            backgroundMusicDatas10.Add(model);
+                        }
+                        //11民族风格
+                        foreach (JObject item in (JArray)(BgmItems[10]["item"]))
+                        {
+                            BackgroundMusicModel model = new BackgroundMusicModel(item["id"].ToString(), item["name"].ToString(), item["url"].ToString(),false);
+                            backgroundMusicDatas11.Add(model);
+                        }
+                        //12特朗普专用
+                        foreach (JObject item in (JArray)(BgmItems[11]["item"]))
+                        {
+                            BackgroundMusicModel model = new BackgroundMusicModel(item["id"].ToString(), item["name"].ToString(), item["url"].ToString(),false);
+                            backgroundMusicDatas12.Add(model);
+                        }
+                        UserInfo.UpdateSettingString("BackgroundMusicDatas1", JsonConvert.SerializeObject(backgroundMusicDatas1));
+                        UserInfo.UpdateSettingString("BackgroundMusicDatas2", JsonConvert.SerializeObject(backgroundMusicDatas2));
+                        UserInfo.UpdateSettingString("BackgroundMusicDatas3", JsonConvert.SerializeObject(backgroundMusicDatas3));
+                        UserInfo.UpdateSettingString("BackgroundMusicDatas4", JsonConvert.SerializeObject(backgroundMusicDatas4));
+                        UserInfo.UpdateSettingString("BackgroundMusicDatas5", JsonConvert.SerializeObject(backgroundMusicDatas5));
+                        UserInfo.UpdateSettingString("BackgroundMusicDatas6", JsonConvert.SerializeObject(backgroundMusicDatas6));
+                        UserInfo.UpdateSettingString("BackgroundMusicDatas7", JsonConvert.SerializeObject(backgroundMusicDatas7));
+                        UserInfo.UpdateSettingString("BackgroundMusicDatas8", JsonConvert.SerializeObject(backgroundMusicDatas8));
+                        UserInfo.UpdateSettingString("BackgroundMusicDatas9", JsonConvert.SerializeObject(backgroundMusicDatas9));
+                        UserInfo.UpdateSettingString("BackgroundMusicDatas10", JsonConvert.SerializeObject(backgroundMusicDatas10));
+                        UserInfo.UpdateSettingString("BackgroundMusicDatas11", JsonConvert.SerializeObject(backgroundMusicDatas11));
+                        UserInfo.UpdateSettingString("BackgroundMusicDatas12", JsonConvert.SerializeObject(backgroundMusicDatas12));
+                    });
+                    
+                });
+            }
+        }
+    }
+}

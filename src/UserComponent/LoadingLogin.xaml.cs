@@ -1,0 +1,16 @@
+using System.Windows.Controls;
+
+namespace soldavik.UserComponent
+{
+    /// <summary>
+    /// LoadingLogin.xaml 的交互逻辑
+    /// </summary>
+    public partial class LoadingLogin : UserControl
+    {
+        public LoadingLogin()
+        {
+            InitializeComponent();
+        }
+
+    }
+}

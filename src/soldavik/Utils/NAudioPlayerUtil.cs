@@ -1,0 +1,89 @@
+using NAudio.Wave;
+
+namespace soldavik.Utils
+{
+     public class NAudioPlayerUtil
+        {
+        private static readonly NAudioPlayerUtil instance = new NAudioPlayerUtil();
+        private IWavePlayer player;
+        private MediaFoundationReader reader;
+        public bool IsPlaying => player != null && player.PlaybackState == PlaybackState.Playing;
+        private bool _isPlaying = false;
+        private bool _isSwitchPlayer = true;
+        private bool _isSynth = false;
+
+        private NAudioPlayerUtil()
+        {
+
+            this.player = new WaveOutEvent();
+        }
+
+        public void Play(string url,bool isSynth=false)
+        {
+            NAudioPlayerAnchorUtil.Instance.DisPose();
+            NAudioDialoguePlayerUtil.Instance.DisPose();
+            this.DisPose();
+            _isSwitchPlayer = false;
+            _isSynth = isSynth;
+            //判断播放状态
+            if (player != null && player.PlaybackState != PlaybackState.Stopped)
+            {
+
+                this.player?.Stop();
+                this.player?.Dispose();
+                _isSwitchPlayer = true;
+                Common.Delegate_PlayStopped.Send = "1";
+            }
+            reader = new MediaFoundationReader(url);
+            player = new WaveOutEvent();
+            player.Init(reader);
+
+            player.PlaybackStopped += OnPlaybackStopped;
+            this.player?.Play();
+            _isPlaying = true;
+
+        }
+      public void DisPose()
+        {
+            if (player != null) { 
+            _isPlaying = false;
+                _isSwitchPlayer = true;
+            player.PlaybackStopped -= OnPlaybackStopped;
+            this.player?.Stop();
+            this.player?.Dispose();
+            this.player = null;
+            this.reader?.Dispose();
+            this.reader = null;
+            _isPlaying = false;
+                _isSwitchPlayer = true;
+                Common.Delegate_PlayStopped.Send = "1";
+            }
+
+
+        }
+
+        private void OnPlaybackStopped(object sender, StoppedEventArgs e)
+        {
+            if (sender != player) return;
+            if (!_isSynth) return;// 不是合成的不关心停止消息，因为是全部放完的模式，
+            else
+            {
+                if (_isSwitchPlayer)
+                {
+                    return; //切换过了，停止消息不再关心
+                }
+                else if (_isPlaying)
+                {
+                    Common.Delegate_PlayStopped.Send = "0";//停止消息
+
+                }
+            }
+          
+
+        }
+
+        public static NAudioPlayerUtil Instance { get => instance; }
+
+
+    }
+}
