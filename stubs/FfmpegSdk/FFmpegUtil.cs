@@ -49,7 +49,7 @@ namespace FfmpegSdk
         public static bool Shorten(string src, string dst, int pauseMilliseconds)
         {
             string seconds = (pauseMilliseconds / 1000.0).ToString(CultureInfo.InvariantCulture);
-            return Run("-i", src, "-af", "silenceremove=stop_periods=-1:stop_duration=" + seconds + ":stop_threshold=-50dB", dst);
+            return Run("-i", src, "-af", "silenceremove=stop_periods=-1:stop_duration=" + seconds + ":stop_silence=" + seconds + ":stop_threshold=-50dB", dst);
         }
 
         public static bool Format(string src, string dst)
