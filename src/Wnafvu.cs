@@ -249,7 +249,7 @@ namespace soldavik.UserComponent {
                 string fileContent = "";
                 try {
                     string content = ReadDocxUtil.ReadFileContentDoc(filePath);
-                    fileContent = content.Replace("<br>", "").Replace("&nbsp", "");
+                    fileContent = content.Replace("<br>", Environment.NewLine).Replace("&nbsp", "");
                 } catch (Exception ex) {
                     if (ex.Message.Contains("另一进程使用")) {
                         MessageBox.Show("请关闭文件再上传");
