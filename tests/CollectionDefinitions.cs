@@ -1,0 +1,9 @@
+using Xunit;
+
+namespace soldavik.Tests
+{
+    [CollectionDefinition("settings", DisableParallelization = true)]
+    public class SettingsCollection
+    {
+    }
+}
