@@ -11,24 +11,21 @@ namespace soldavik.Utils
     {
         public static string Encrypt(string text, string key)
         {
-            byte[] hash = MD5.HashData(Encoding.UTF8.GetBytes(key));
-            using (DES des = DES.Create())
-            {
-                des.Key = hash[..8];
-                des.IV = hash[8..];
-                return CryptoText.Encrypt(des, text);
-            }
+            using (DES des = Create(key)) return CryptoText.Encrypt(des, text);
         }
 
         public static string Decrypt(string text, string key)
         {
+            using (DES des = Create(key)) return CryptoText.Decrypt(des, text);
+        }
+
+        private static DES Create(string key)
+        {
             byte[] hash = MD5.HashData(Encoding.UTF8.GetBytes(key));
-            using (DES des = DES.Create())
-            {
-                des.Key = hash[..8];
-                des.IV = hash[8..];
-                return CryptoText.Decrypt(des, text);
-            }
+            DES des = DES.Create();
+            des.Key = hash[..8];
+            des.IV = hash[8..];
+            return des;
         }
     }
 
