@@ -1,7 +1,6 @@
 using System;
 using System.Net.Http;
 using System.Reflection;
-using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using Newtonsoft.Json.Linq;
@@ -31,7 +30,7 @@ namespace soldavik.Utils
         }
 
         /// <summary>
-        /// 微信网页扫码：用授权 code 换取 openid/unionid，再走第三方登录
+        /// 微信网页扫码：用授权 code 换取 openid/unionid，再走登录界面的第三方登录
         /// </summary>
         public static async void GetOpenid(string code)
         {
@@ -43,30 +42,7 @@ namespace soldavik.Utils
                     string url = WxTokenUrl + "?appid=" + WxAppId + "&secret=" + WxAppSecret + "&code=" + Uri.EscapeDataString(code) + "&grant_type=authorization_code";
                     token = JObject.Parse(await client.GetStringAsync(url));
                 }
-                var param = new JObject
-                {
-                    ["authtype"] = "WX",
-                    ["authname"] = "微信用户",
-                    ["openid"] = token["openid"],
-                    ["unionid"] = token["unionid"]
-                };
-                JObject data = await NewRequestApi.loginByThirdParty(param);
-                string userid = (string)data["userid"];
-                if (string.IsNullOrWhiteSpace(userid) || userid == "0")
-                    throw new InvalidOperationException("登录接口未返回有效账号，请重试");
-                UserInfo.UpdateSettingString("userid", userid);
-                UserInfo.UpdateSettingString("userId", userid);
-                UserInfo.UpdateSettingString("sid", (string)data["sid"] ?? "");
-                UserInfo.UpdateSettingString("userName", (string)data["nickname"] ?? (string)data["name"] ?? "用户" + userid);
-                if (!string.IsNullOrEmpty((string)data["vipstatus"]))
-                {
-                    UserInfo.UpdateSettingString("vipstatus", (string)data["vipstatus"]);
-                    UserInfo.UpdateSettingString("vipendtime", (string)data["vipendtime"] ?? "");
-                }
-                UserInfo.UpdateSettingString("guestid", "0");
-                UserInfo.UpdateSettingString("isGuest", "0");
-                await NewRequestApi.GetUserRight(new JObject());
-                MainWindow.Instance?.ChangeLoginStatus();
+                MainWindow.Instance.loginView.thirdPartyLogin2((string)token["openid"], (string)token["unionid"]);
             }
             catch (Exception ex)
             {

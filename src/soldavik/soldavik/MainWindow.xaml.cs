@@ -25,7 +25,7 @@ namespace soldavik
         private UserComponent.UserInfoView userInfoView;
         private UserComponent.CutAudio cutAudio;
         private UserComponent.VipView vipView;
-        private UserComponent.LoginView loginView;
+        internal UserComponent.LoginView loginView;
         private UserComponent.PayRQCodePopup payRQCodePopup;
         private UserComponent.PolyphonicWord_All polyphonicWord_All;
         private UserComponent.Copywriting copywriting;

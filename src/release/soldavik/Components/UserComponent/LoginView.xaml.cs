@@ -238,7 +238,7 @@ namespace soldavik.UserComponent
             }
         }
 
-        private async void thirdPartyLogin2(string openid, string unionid)
+        internal async void thirdPartyLogin2(string openid, string unionid)
         {
             if (IsGuestBinding || soldavik.Utils.UserInfo.GetSettingString("isGuest") == "1")
             {
