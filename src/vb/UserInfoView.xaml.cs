@@ -43,7 +43,6 @@ public partial class UserInfoView : System.Windows.Controls.UserControl, System.
 
     public void initUserInfo()
     {
-        (DataContext as GetRecordsViewModel)?.LoadRecords();
         string text = UserInfo.GetSettingString("userName").Trim();
         bool isGuest = text.StartsWith("游客", StringComparison.Ordinal);
         if (text.Length > 0 && !(isGuest && UserInfo.GetSettingString("isGuest") != "1"))
