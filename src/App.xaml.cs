@@ -11,8 +11,8 @@ namespace soldavik
             APP.SetMarket(e.Args.Length > 0 ? e.Args[0] : "");
             if (UserInfo.GetSettingString("machineId") == "")
             {
-                UserInfo.UpdateSettingString("machineId", MachineIdUtil.getMNum());
-                APP.MachineId = UserInfo.GetSettingString("machineId");
+                APP.MachineId = MachineIdUtil.getMNum();
+                UserInfo.UpdateSettingString("machineId", APP.MachineId);
             }
         }
     }

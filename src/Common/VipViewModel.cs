@@ -41,8 +41,7 @@ namespace soldavik.Common
         {
             VipInfoModels.Clear();
             OilInfoModels.Clear();
-            int index = 0;
-            var items = products.OfType<JObject>().Select(p => new VipInfoModel(index++, (string)p["title"], (string)p["productid"],
+            var items = products.OfType<JObject>().Select((p, index) => new VipInfoModel(index, (string)p["title"], (string)p["productid"],
                 (string)p["productname"], (string)p["orginalprice"], (string)p["realprice"], (string)p["quantity"],
                 (string)p["producttype"], (string)p["duration"], (string)p["sellquantity"], (string)p["note"])).ToList();
             foreach (VipInfoModel item in items.Where(p => p.producttype != "2").OrderBy(p => p.DisplayOrder)) VipInfoModels.Add(item);
