@@ -51,6 +51,7 @@ namespace soldavik.Tests
                 vm.CancelCollection(zhijing);
                 Assert.Equal("0", zhijing.Collection);
                 Assert.Equal(new[] { "晓悦" }, SqliteHelperUtil.Instance.queryCommonModels().Select(m => m.name));
+                Assert.Equal(new[] { "小糖" }, SqliteHelperUtil.Instance.queryEmotionModels().Select(m => m.name));
             }
             finally
             {

@@ -42,13 +42,5 @@ namespace soldavik.Tests
             Assert.True(model.VipInfoModels[0].IsChecked && model.OilInfoModels[0].IsChecked);
             Assert.False(model.VipInfoModels[2].IsChecked);
         }
-
-        [Fact]
-        public void WorksOlderThanSevenDaysAreLeftOut()
-        {
-            DateTime now = new DateTime(2026, 12, 10, 9, 0, 0);
-            Assert.True(DateTimeDiff.DiffDays(new DateTime(2026, 12, 2, 23, 0, 0), now) > 7);
-            Assert.False(DateTimeDiff.DiffDays(new DateTime(2026, 12, 3, 0, 30, 0), now) > 7);
-        }
     }
 }

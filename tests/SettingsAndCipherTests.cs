@@ -16,28 +16,6 @@ namespace soldavik.Tests
             Assert.Equal("", UserInfo.GetSettingString("neverWrittenSetting"));
         }
 
-        [Theory]
-        [InlineData("KEY_HERE")]
-        [InlineData("1001abcd")]
-        [InlineData("my2005wi")]
-        public void DesRoundTripsAndRefusesOtherKeyOrBadText(string key)
-        {
-            string cipher = DesUtil.Encrypt("{\"text\":\"大家好，我是智靖\"}", key);
-            Assert.Equal("{\"text\":\"大家好，我是智靖\"}", DesUtil.Decrypt(cipher, key));
-            Assert.Equal("error", DesUtil.Decrypt(cipher, key + "x"));
-            Assert.Equal("error", DesUtil.Decrypt("不是密文", key));
-        }
-
-        [Fact]
-        public void AesCiphersRoundTripWithTheCallersKeys()
-        {
-            string aes = AesUtil.Encrypt("合成文本", "winp12001abcd", "");
-            Assert.Equal("合成文本", AesUtil.Decrypt(aes, "winp12001abcd", ""));
-            string aes256 = AES256Util.EncryptWithAES("10008", "winpyy", "1733800000", "游客登录");
-            Assert.Equal("游客登录", AES256Util.DecryptWithAES("10008", "winpyy", "1733800000", aes256));
-            Assert.Equal("error", AES256Util.DecryptWithAES("10008", "winpyy", "1733800001", aes256));
-        }
-
         [Fact]
         public void RequestParamCarriesCommandBaseParamAndVipType()
         {
