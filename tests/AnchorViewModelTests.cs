@@ -58,5 +58,15 @@ namespace soldavik.Tests
                 Environment.CurrentDirectory = previous;
             }
         }
+
+        [Fact]
+        public void BackgroundMusicListsStayEmptyWhenServiceGivesNothing()
+        {
+            UserInfo.UpdateSettingString("machineId", "ABCDEFGHIJKLMNOPQRSTUVWX");
+            UserInfo.UpdateSettingString("BackgroundMusicDatas1", "");
+            APP.BaseUrl_data = "http://127.0.0.1:9/win";
+
+            Assert.Empty(new BackgroundMusicViewModel().backgroundMusicDatas1);
+        }
     }
 }

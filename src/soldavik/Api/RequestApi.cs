@@ -48,14 +48,14 @@ namespace soldavik.Api
             return Request.request(DataUrl("1004"), "getAnchorType", param);
         }
         //资源系统主播列表
-        public static Task<JObject> getAnchorDatas_new(JObject param)
+        public static async Task<JObject> getAnchorDatas_new(JObject param)
         {
-            return Request.request(ResourceUrl("13001"), "getResourceList", param);
+            return NewRequest.ResolveResourceData(await NewRequest.RequestData(ResourceUrl("13001"), "getResourceList", param), "13001", APP.AppId, APP.TimeStamp) as JObject;
         }
         //资源系统主播分类
-        public static Task<JObject> getAnchorType_new(JObject param)
+        public static async Task<JObject> getAnchorType_new(JObject param)
         {
-            return Request.request(ResourceUrl("13002"), "getCategoryList", param);
+            return NewRequest.ResolveResourceData(await NewRequest.RequestData(ResourceUrl("13002"), "getCategoryList", param), "13002", APP.AppId, APP.TimeStamp) as JObject;
         }
         //在线背景音乐
         public static Task<JObject> queryOnlineMusicList(JObject param)
@@ -65,7 +65,7 @@ namespace soldavik.Api
         //合成音频拼接
         public static Task<JObject> ConnectAudio(JObject param)
         {
-            return Request.requestSynth(MainUrl("2001"), "ConnectAudio", param);
+            return NewRequestApi.connectAudio(param);
         }
         //音频生成视频
         public static Task<JObject> GenerateMp4(JObject param)

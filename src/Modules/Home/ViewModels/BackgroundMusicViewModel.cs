@@ -64,6 +64,7 @@ namespace soldavik.Common
             {
                 JObject ret = await RequestApi.queryOnlineMusicList(null);
                 JObject BgmDatas = ret;
+                if (BgmDatas == null) return;
                 await Task.Run(() => { 
                     Application.Current.Dispatcher.Invoke(()=> {
                         
