@@ -147,6 +147,7 @@ namespace soldavik.UserComponent {
         }
 
         private void UseCopywritingForLink(object sender, RoutedEventArgs e) {
+            this.UseCopywriting(this.improtCopywritingOfLink_text.Text);
         }
 
         private async void ChooseImprotCopywritingOfMedio(object sender, MouseButtonEventArgs e) {
@@ -168,7 +169,7 @@ namespace soldavik.UserComponent {
             dialog.Title = "配音鱼-选择音视频文件";
             dialog.RestoreDirectory = true;
             dialog.Multiselect = true;
-            dialog.Filter = "音视频文件|*.mp3;*.mp4;*.mav;*.acc;*.ops";
+            dialog.Filter = "音视频文件|*.mp3;*.mp4;*.wav;*.aac;*.opus";
 
             if ((bool)dialog.ShowDialog()) {
                 this.ChangeLoadingStatus_Copywriting("2", "1");
@@ -226,6 +227,7 @@ namespace soldavik.UserComponent {
         }
 
         private void UseCopywritingForMedio(object sender, RoutedEventArgs e) {
+            this.UseCopywriting(this.improtCopywritingOfMedio_text.Text);
         }
 
         private async void ChooseImprotCopywritingOfText(object sender, MouseButtonEventArgs e) {
@@ -267,6 +269,7 @@ namespace soldavik.UserComponent {
         }
 
         private void UseCopywritingForText(object sender, RoutedEventArgs e) {
+            this.UseCopywriting(this.improtCopywritingOfText_text.Text);
         }
 
         private void ChangeLoadingStatus_Copywriting(string type, string status) {
@@ -491,6 +494,14 @@ namespace soldavik.UserComponent {
                 // Runs on the UI thread
                 Clipboard.SetDataObject(this.improtCopywritingOfText_text.Text);
                 MessageBox.Show("复制成功");
+            }
+        }
+        private void UseCopywriting(string text) {
+            if (string.IsNullOrEmpty(text.Trim())) {
+                MessageBox.Show("内容为空");
+            } else {
+                Delegate_Text.Send = text;
+                this._mainWindow.CloseCopywriting();
             }
         }
         bool CheckLoginAndVip() {

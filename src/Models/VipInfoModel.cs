@@ -34,7 +34,7 @@ namespace soldavik.Models
         public string sellquantity { get; set; }
         public string note { get; set; }
         public bool IsChecked { get; set; }
-        public bool isChecked { get => IsChecked; set { if (IsChecked != value) { IsChecked = value; OnPropertyChanged("isChecked"); } } }
+        public bool isChecked { get => IsChecked; set { if (IsChecked != value) { IsChecked = value; OnPropertyChanged("IsChecked"); } } }
         private void OnPropertyChanged(string propertyName)
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));

@@ -80,7 +80,7 @@ namespace soldavik.UserComponent
         //展示权益
         private void ShowRightsPopup(object sender, RoutedEventArgs e)
         {
-            _mainWindow.ShowRightsPopup();
+            _mainWindow.ShowVipRight();
         }
 
         //意见反馈

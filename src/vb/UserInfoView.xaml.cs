@@ -376,9 +376,9 @@ public partial class UserInfoView : System.Windows.Controls.UserControl, System.
             return;
         }
 
-        companyInvoice.Add("out_trade_no", recordsOfConsumptionList.Last().tradeno);
-        companyInvoice.Add("bill_id", recordsOfConsumptionList.Last().billid);
-        companyInvoice.Add("fee", recordsOfConsumptionList.Last().fee);
+        companyInvoice.Add("out_trade_no", recordsOfConsumptionModle.tradeno);
+        companyInvoice.Add("bill_id", recordsOfConsumptionModle.billid);
+        companyInvoice.Add("fee", recordsOfConsumptionModle.fee);
         Invoice(companyInvoice);
     }
 
@@ -417,9 +417,9 @@ public partial class UserInfoView : System.Windows.Controls.UserControl, System.
             return;
         }
 
-        personInvoice.Add("out_trade_no", recordsOfConsumptionList.Last().tradeno);
-        personInvoice.Add("bill_id", recordsOfConsumptionList.Last().billid);
-        personInvoice.Add("fee", recordsOfConsumptionList.Last().fee);
+        personInvoice.Add("out_trade_no", recordsOfConsumptionModle.tradeno);
+        personInvoice.Add("bill_id", recordsOfConsumptionModle.billid);
+        personInvoice.Add("fee", recordsOfConsumptionModle.fee);
 
         Invoice(personInvoice);
     }

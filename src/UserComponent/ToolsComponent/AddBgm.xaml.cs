@@ -217,7 +217,7 @@ namespace soldavik.UserComponent.ToolsComponent
 
                 using (var audioFile = new AudioFileReader(SelectAudioUrl.ToString()))
                 {
-                    TotalTime = (int)audioFile.TotalTime.TotalSeconds;
+                    TotalTime = (int)System.Math.Ceiling(audioFile.TotalTime.TotalSeconds);
                 }
             }
         }

@@ -694,7 +694,7 @@ namespace soldavik.UserComponent
         }
         private void ShowProtocol(object sender, MouseButtonEventArgs e)
         {
-            Process.Start(APP.ProtocolUrl);
+            Process.Start(new ProcessStartInfo(APP.ProtocolUrl) { UseShellExecute = true });
         }
 
         public void ShowVip(object sender, RoutedEventArgs e)

@@ -455,7 +455,7 @@ namespace soldavik.Views
             if (cTime.Split(':')[1].IndexOf(".") != -1)
             {
                 cS = Convert.ToInt32(cTime.Split(':')[1].Split('.')[0]);
-                GM = Convert.ToInt32(cTime.Split(':')[1].Split('.')[1]);
+                GM = Convert.ToInt32(cTime.Split(':')[1].Split('.')[1]) * 10;
             }
             else
             {

@@ -854,7 +854,7 @@ namespace soldavik
         }
         private void ShowUserInfo3(object sender, RoutedEventArgs e)
         {
-            ShowUserInfo("4");
+            checkedMenu_4();
         }
         private void ShowUserInfo5(object sender, RoutedEventArgs e)
         {
