@@ -1,20 +1,16 @@
 // Stand-in for the Aliyun OSS SDK (no package served): the bucket is a local folder,
-// and a signed URL is the file's URL with an expiry and an HMAC signature of it.
+// and a presigned URL is the stored file's plain file URL.
 using System;
 using System.IO;
-using System.Security.Cryptography;
-using System.Text;
 
 namespace Aliyun.OSS
 {
     public class OssClient
     {
-        public static string StorageRoot = Path.Combine(Path.GetTempPath(), "oss");
-        private readonly string accessKeySecret;
+        private static readonly string StorageRoot = Path.Combine(Path.GetTempPath(), "oss");
 
         public OssClient(string endpoint, string accessKeyId, string accessKeySecret)
         {
-            this.accessKeySecret = accessKeySecret;
         }
 
         public void PutObject(string bucketName, string key, string fileToUpload)
@@ -28,12 +24,7 @@ namespace Aliyun.OSS
         {
             string path = ObjectPath(bucketName, key);
             if (!File.Exists(path)) throw new FileNotFoundException("no such object", key);
-            long expires = new DateTimeOffset(expiration).ToUnixTimeSeconds();
-            using (var hmac = new HMACSHA1(Encoding.UTF8.GetBytes(accessKeySecret ?? "")))
-            {
-                string signature = Convert.ToBase64String(hmac.ComputeHash(Encoding.UTF8.GetBytes(bucketName + "/" + key + "\n" + expires)));
-                return new Uri(new Uri(path).AbsoluteUri + "?Expires=" + expires + "&Signature=" + Uri.EscapeDataString(signature));
-            }
+            return new Uri(path);
         }
 
         private static string ObjectPath(string bucketName, string key)

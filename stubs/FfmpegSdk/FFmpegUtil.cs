@@ -59,7 +59,7 @@ namespace FfmpegSdk
 
         public static bool Md5(string src, string dst)
         {
-            return Run("-i", src, "-map", "0", "-c", "copy", "-metadata", "comment=" + Guid.NewGuid().ToString("N"), dst);
+            return Run("-i", src, "-map", "0", "-map", "-0:d?", "-c", "copy", "-metadata", "comment=" + Guid.NewGuid().ToString("N"), dst);
         }
 
         private static bool Run(params string[] args)
@@ -67,7 +67,6 @@ namespace FfmpegSdk
             string dst = args[args.Length - 1];
             try
             {
-                if (File.Exists(dst)) File.Delete(dst);
                 var info = new ProcessStartInfo("ffmpeg")
                 {
                     UseShellExecute = false,

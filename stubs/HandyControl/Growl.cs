@@ -1,5 +1,7 @@
 // Stand-in for HandyControl (no package served): only Growl.Info, a message that
-// shows for a few seconds in a small window and closes itself.
+// shows for a few seconds in a small window and closes itself. The empty namespaces
+// below exist only for the app's using lines; the last, `my`, is not HandyControl's:
+// the tool pages name it in their usings.
 using System;
 using System.Windows;
 using System.Windows.Threading;

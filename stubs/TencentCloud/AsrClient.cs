@@ -1,6 +1,5 @@
-// Stand-in for the Tencent Cloud ASR SDK (no package served): it records each
-// recognition task in memory and answers its TaskId; no speech is recognised here.
-using System.Collections.Generic;
+// Stand-in for the Tencent Cloud ASR SDK (no package served): it numbers each
+// recognition task and answers its TaskId; no speech is recognised here.
 using System.Text.Json;
 
 namespace TencentCloud.Common
@@ -54,7 +53,6 @@ namespace TencentCloud.Asr.V20190614.Models
     public class CreateRecTaskResponse : Common.AbstractModel
     {
         public Task Data { get; set; }
-        public string RequestId { get; set; }
     }
 }
 
@@ -64,7 +62,7 @@ namespace TencentCloud.Asr.V20190614
 
     public class AsrClient
     {
-        public static readonly List<CreateRecTaskRequest> Tasks = new List<CreateRecTaskRequest>();
+        private static long taskCount;
 
         public AsrClient(Common.Credential credential, string region, Common.Profile.ClientProfile profile)
         {
@@ -72,11 +70,7 @@ namespace TencentCloud.Asr.V20190614
 
         public CreateRecTaskResponse CreateRecTaskSync(CreateRecTaskRequest request)
         {
-            lock (Tasks)
-            {
-                Tasks.Add(request);
-                return new CreateRecTaskResponse { Data = new Task { TaskId = (ulong)Tasks.Count }, RequestId = System.Guid.NewGuid().ToString() };
-            }
+            return new CreateRecTaskResponse { Data = new Task { TaskId = (ulong)System.Threading.Interlocked.Increment(ref taskCount) } };
         }
     }
 }
