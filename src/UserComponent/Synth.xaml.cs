@@ -28,7 +28,7 @@ namespace soldavik.UserComponent
                 playButton.Content = "播放";
                 //发送结果的页面所选的背景音乐
                 object page = MainWindow.Instance.frame.Content;
-                BackgroundMusicModel music = page is Views.WorkSpace ? ((Views.WorkSpace)page).backgroundMusicModel : (page as Views.DialogueDubbing)?.backgroundMusicModel;
+                BackgroundMusicModel music = page is Views.WorkSpace workSpace ? workSpace.backgroundMusicModel : (page as Views.DialogueDubbing)?.backgroundMusicModel;
                 if (music != null && "" != music.url)
                 {
                     await AddMusic(data, music.url);

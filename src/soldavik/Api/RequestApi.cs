@@ -22,6 +22,12 @@ namespace soldavik.Api
             return APP.ResourceUrl + "c=" + c + "&v=" + APP.NewVersion + "&a=" + APP.AppId + "&t=" + APP.TimeStamp;
         }
 
+        //资源系统：新接口加密请求，解出 data
+        private static async Task<JObject> ResourceData(string c, string cmd, JObject param)
+        {
+            return NewRequest.ResolveResourceData(await NewRequest.RequestData(ResourceUrl(c), cmd, param), c, APP.AppId, APP.TimeStamp) as JObject;
+        }
+
         //服务器时间戳
         public static Task<JObject> GetTimestamp(JObject param)
         {
@@ -48,14 +54,14 @@ namespace soldavik.Api
             return Request.request(DataUrl("1004"), "getAnchorType", param);
         }
         //资源系统主播列表
-        public static async Task<JObject> getAnchorDatas_new(JObject param)
+        public static Task<JObject> getAnchorDatas_new(JObject param)
         {
-            return NewRequest.ResolveResourceData(await NewRequest.RequestData(ResourceUrl("13001"), "getResourceList", param), "13001", APP.AppId, APP.TimeStamp) as JObject;
+            return ResourceData("13001", "getResourceList", param);
         }
         //资源系统主播分类
-        public static async Task<JObject> getAnchorType_new(JObject param)
+        public static Task<JObject> getAnchorType_new(JObject param)
         {
-            return NewRequest.ResolveResourceData(await NewRequest.RequestData(ResourceUrl("13002"), "getCategoryList", param), "13002", APP.AppId, APP.TimeStamp) as JObject;
+            return ResourceData("13002", "getCategoryList", param);
         }
         //在线背景音乐
         public static Task<JObject> queryOnlineMusicList(JObject param)
