@@ -98,7 +98,7 @@ namespace soldavik.Api
                 }
             } else {
                 int time_now = (int)(DateTime.Now - new DateTime(1970, 1, 1, 0, 0, 0, 0)).TotalSeconds;
-                int time_diff = Convert.ToInt32(UserInfo.GetSettingString("time_diff"));
+                int.TryParse(UserInfo.GetSettingString("time_diff"), out int time_diff);
                 time = (time_now + time_diff).ToString();
             }
             #endregion
