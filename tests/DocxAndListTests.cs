@@ -23,6 +23,10 @@ namespace soldavik.Tests
             string content = ReadDocxUtil.ReadFileContentDoc(path);
 
             Assert.Equal(new[] { "第一段文案", "第二段文案" }, content.Replace("&nbsp", "").Split("<br>", StringSplitOptions.RemoveEmptyEntries));
+
+            // 读不了的文档报错，而不是当作空文案
+            File.WriteAllText(path, "不是 docx");
+            Assert.ThrowsAny<Exception>(() => ReadDocxUtil.ReadFileContentDoc(path));
         }
 
         [Fact]

@@ -17,7 +17,7 @@ namespace soldavik.Utils
             string text = "";
             if (File.Exists(path))
             {
-                FileStream file = new FileStream(path, FileMode.Open);
+                FileStream file = new FileStream(path, FileMode.Open, FileAccess.Read);
                 try
                 {
                     //读取docx文件
@@ -34,6 +34,7 @@ namespace soldavik.Utils
                 catch (Exception ex)
                 {
                     file.Close();
+                    throw;
                 }
             }
             return text;
