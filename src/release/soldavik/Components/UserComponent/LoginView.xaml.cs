@@ -23,7 +23,6 @@ namespace soldavik.UserComponent
     public partial class LoginView : System.Windows.Controls.UserControl
     {
 
-        private string code = "";
         private string url_wxLogin = "";
         private ImageSource url_appLogin = null;
         private string scene_id = "";
@@ -296,8 +295,8 @@ namespace soldavik.UserComponent
                     var param = new JObject();
                     param.Add("telephone", phone);
                     param.Add("signName", "示例签名");
-                    var resultDatas = await RequestApi.sendAuthCode(param);
-                    code = resultDatas["authcode"].ToString();
+                    //验证码由服务端在登录时校验
+                    await RequestApi.sendAuthCode(param);
                 });
                 mThread.Start();
 
@@ -327,7 +326,7 @@ namespace soldavik.UserComponent
 
             string smsCode = captcha.Text.Trim();
             if (phone.Length != 11) { System.Windows.MessageBox.Show("请输入正确的手机号"); return; }
-            if (smsCode.Length != 4 || smsCode != code) { System.Windows.MessageBox.Show("请输入正确的验证码"); return; }
+            if (smsCode.Length != 4) { System.Windows.MessageBox.Show("请输入正确的验证码"); return; }
 
             if (IsGuestBinding || soldavik.Utils.UserInfo.GetSettingString("isGuest") == "1")
             {
@@ -540,7 +539,6 @@ namespace soldavik.UserComponent
         public void ClearText()
         {
             captcha.Text = "";
-            code = "";
         }
 
         /// <summary>
