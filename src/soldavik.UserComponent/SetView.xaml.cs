@@ -159,7 +159,7 @@ public partial class SetView : UserControl
     private async void UpdateSoft(object sender, RoutedEventArgs e)
     {
         JObject grayControl = await RequestApi.GrayControl(null);
-        if (grayControl["status"]!.ToString() == "0")
+        if (grayControl != null && grayControl["status"]!.ToString() == "0")
         {
             string newVersionCode = grayControl["newversioncode"]!.ToString();
             string currentVersion = newVersionCode.Split('|')[0];
@@ -168,7 +168,11 @@ public partial class SetView : UserControl
             int    localVersion   = int.Parse("1.3.1".Replace(".", ""));
             if (localVersion < newVersion)
             {
-                _mainWindow!.ShowUpdate_Mandatory();
+                //非强制更新由用户决定是否更新
+                if (mandatory == "1" || MessageBox.Show("发现新版本" + currentVersion + "，是否更新？", "提示", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+                {
+                    _mainWindow!.ShowUpdate_Mandatory();
+                }
             }
             else
             {

@@ -177,7 +177,7 @@ namespace soldavik
             adornerSet = new Models.OverlayAdorner(root,new UserComponent.SetView());
 
             //多音字
-            adornerPolyphonicWord_All = new Models.OverlayAdorner(root, new UserComponent.PolyphonicWord_All());
+            adornerPolyphonicWord_All = new Models.OverlayAdorner(root, polyphonicWord_All);
 
             //文案
             adornerCopywriting = new Models.OverlayAdorner(root,copywriting);
@@ -255,7 +255,11 @@ namespace soldavik
 
                 if (currentVersion < newVersion)
                 {
-                    ShowUpdate_Mandatory();
+                    //非强制更新由用户决定是否更新
+                    if (mandatory == "1" || MessageBox.Show("发现新版本" + version + "，是否更新？", "提示", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+                    {
+                        ShowUpdate_Mandatory();
+                    }
                 }
 
                 Utils.UserInfo.UpdateSettingString("newversioncode", newversioncode);

@@ -56,6 +56,13 @@ namespace soldavik.UserComponent
         }
         private void wc_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
+            if (e.Error != null || e.Cancelled)
+            {
+                showMandatoryUpdatePopup.Visibility = Visibility.Visible;
+                showDownloadPropress.Visibility = Visibility.Hidden;
+                MessageBox.Show("下载失败，请重试：" + e.Error?.Message);
+                return;
+            }
             showMandatoryUpdatePopup.Visibility = Visibility.Hidden;
             showDownloadPropress.Visibility = Visibility.Hidden;
             showDownloadComplete.Visibility = Visibility.Visible;
@@ -89,8 +96,16 @@ namespace soldavik.UserComponent
                 //更改当前主程序名
                 File.Move(mainAppPath, oldFile);
 
-                //更新文件改名为主程序名
-                File.Move(updateFile, mainAppPath);
+                //更新文件改名为主程序名，失败时还原主程序
+                try
+                {
+                    File.Move(updateFile, mainAppPath);
+                }
+                catch (Exception)
+                {
+                    File.Move(oldFile, mainAppPath);
+                    throw;
+                }
 
                 //启动主程序
                 Process.Start(mainAppPath);
