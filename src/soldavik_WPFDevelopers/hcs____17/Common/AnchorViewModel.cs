@@ -433,6 +433,11 @@ namespace soldavik.Common
                 {
                     collectedNames.Add(collectionModel.name);
                 }
+                Collection<string> emotionCollectedNames = new Collection<string>();
+                foreach (CollectionModel collectionModel in SqliteHelperUtil.Instance.queryEmotionModels())
+                {
+                    emotionCollectedNames.Add(collectionModel.name);
+                }
 
                 ObservableCollection<AnchorTpyeModel> tpyeModels = new ObservableCollection<AnchorTpyeModel>();
                 foreach (JObject cata in cataList)
@@ -459,7 +464,7 @@ namespace soldavik.Common
                     ObservableCollection<DubbingAnchorModel> anchors = new ObservableCollection<DubbingAnchorModel>();
                     foreach (JObject item in anchorList)
                     {
-                        DubbingAnchorModel anchor = BuildAnchorFromResource(item, avatarUrlPrefix, collectedNames.Contains(item["name"].ToString()) ? "1" : "0");
+                        DubbingAnchorModel anchor = BuildAnchorFromResource(item, avatarUrlPrefix, (cataName == "情绪主播" ? emotionCollectedNames : collectedNames).Contains(item["name"].ToString()) ? "1" : "0");
                         if (anchor != null)
                         {
                             anchors.Add(anchor);
@@ -560,8 +565,8 @@ namespace soldavik.Common
                 (item["character"] != null && item["character"].Type != JTokenType.Null) ? item["character"].ToString() : "",
                 icon,
                 (item["tag"] != null && item["tag"].Type != JTokenType.Null) ? item["tag"].ToString() : "",
-                isSrt,
-                (item["issrt"] != null && item["issrt"].Type != JTokenType.Null) ? item["issrt"].ToString() : "",
+                (item["issvip"] != null && item["issvip"].Type != JTokenType.Null) ? item["issvip"].ToString() : "0",
+                (item["issrt"] != null && item["issrt"].Type != JTokenType.Null) ? item["issrt"].ToString() : isSrt,
                 samples,
                 false,
                 "0",
