@@ -8,6 +8,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
+using MessageBox = System.Windows.MessageBox;
 
 namespace soldavik.UserComponent
 {
@@ -17,7 +18,7 @@ namespace soldavik.UserComponent
     public partial class PolyphonicWord_All : UserControl
     {
         private ObservableCollection<PolyphonicWord> PolyphonicWordList = new ObservableCollection<PolyphonicWord>();
-        private MainWindow _mainWindow = Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is MainWindow) as MainWindow;
+        private MainWindow _mainWindow = Application.Current.Windows.Cast<System.Windows.Window>().FirstOrDefault(window => window is MainWindow) as MainWindow;
 
         public static string Text = "";
 

@@ -16,6 +16,7 @@ namespace soldavik.Utils
 
         public void Play(string url)
         {
+            this.DisPose();
             _url = url;
             //判断播放状态
             if (player != null && player.PlaybackState != PlaybackState.Stopped)
