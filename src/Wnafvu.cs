@@ -192,10 +192,16 @@ namespace soldavik.UserComponent {
                 string ext = System.IO.Path.GetExtension(filePath);
                 DateTime dt = DateTime.Now;
                 Uri url = null;
-                await Task.Run(() => {
-                     //OSS
-                    url = AliyunOssUtil.upload("web2/music/" + dt.Year.ToString() + "/" + dt.Month.ToString() + "/" + dt.Day.ToString() + "/" + APP.UserId + (DateTime.UtcNow - new DateTime(1970, 1, 1)).Seconds.ToString() + ext, filePath);
-                });
+                try {
+                    await Task.Run(() => {
+                         //OSS
+                        url = AliyunOssUtil.upload("web2/music/" + dt.Year.ToString() + "/" + dt.Month.ToString() + "/" + dt.Day.ToString() + "/" + APP.UserId + ((long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds).ToString() + ext, filePath);
+                    });
+                } catch (Exception ex) {
+                    this.ChangeLoadingStatus_Copywriting("2", "0");
+                    MessageBox.Show("上传失败：" + ex.Message, "");
+                    return;
+                }
 
                 string newUrl = url.ToString();
                 int questionMarkIndex = newUrl.IndexOf('?');
@@ -206,7 +212,7 @@ namespace soldavik.UserComponent {
                 JObject param_ = new JObject();
                 param_.Add("videoPath", newUrl);
                 JObject apires_ = await RequestApi.VideoParse(param_);
-                if (apires_["code"] != null) {
+                if (apires_ != null && apires_["code"] != null) {
                     if (apires_["code"].ToString() == "200") {
                         string result_ = DesUtil.Decrypt(apires_["data"].ToString(), "YOUR_DES_KEY_B");
                         JObject parseData = (JObject)JsonConvert.DeserializeObject(result_);

@@ -69,7 +69,7 @@ namespace soldavik.UserComponent
                 Uri uri = null;
                 await Task.Run(() =>
                 {
-                    string urlpath = "web2/music/" + dt.Year.ToString() + "/" + dt.Month.ToString() + "/" + dt.Day.ToString() + "/" + APP.UserId + DateTimeOffset.Now.ToUniversalTime().Second + "." + bb;
+                    string urlpath = "web2/music/" + dt.Year.ToString() + "/" + dt.Month.ToString() + "/" + dt.Day.ToString() + "/" + APP.UserId + DateTimeOffset.Now.ToUnixTimeSeconds() + "." + bb;
                     uri = AliyunOssUtil.upload(urlpath, filename);
                 });
 
@@ -96,7 +96,7 @@ namespace soldavik.UserComponent
                 Uri uri = null;
                 await Task.Run(() =>
                 {
-                    string urlpath = "web2/music/" + dt.Year.ToString() + "/" + dt.Month.ToString() + "/" + dt.Day.ToString() + "/" + APP.UserId + DateTimeOffset.Now.ToUniversalTime().Second + "." + bb;
+                    string urlpath = "web2/music/" + dt.Year.ToString() + "/" + dt.Month.ToString() + "/" + dt.Day.ToString() + "/" + APP.UserId + DateTimeOffset.Now.ToUnixTimeSeconds() + "." + bb;
                     uri = AliyunOssUtil.upload(urlpath, filename);
                 });
 
@@ -123,7 +123,7 @@ namespace soldavik.UserComponent
                 Uri uri = null;
                 await Task.Run(() =>
                 {
-                    string urlpath = "web2/music/" + dt.Year.ToString() + "/" + dt.Month.ToString() + "/" + dt.Day.ToString() + "/" + APP.UserId + DateTimeOffset.Now.ToUniversalTime().Second + "." + bb;
+                    string urlpath = "web2/music/" + dt.Year.ToString() + "/" + dt.Month.ToString() + "/" + dt.Day.ToString() + "/" + APP.UserId + DateTimeOffset.Now.ToUnixTimeSeconds() + "." + bb;
                     uri = AliyunOssUtil.upload(urlpath, filename);
                 });
 

@@ -29,7 +29,7 @@ namespace soldavik.Utils
                 string filePath = fileDialog.FileName;
                 string fileName=filePath.Substring(filePath.LastIndexOf("\\")+1);
                 var dt = DateTime.Now;
-                var urlPath = "web2/" + fileType + "/" + dt.Year + "/" + dt.Month + "/" + dt.Day + "/" + APP.UserId+ DateTimeOffset.Now.ToUniversalTime().Second + "."+Type;
+                var urlPath = "web2/" + fileType + "/" + dt.Year + "/" + dt.Month + "/" + dt.Day + "/" + APP.UserId+ DateTimeOffset.Now.ToUnixTimeSeconds() + "."+Type;
                 var URL = AliyunOssUtil.upload(urlPath, filePath);
                 dicData.Add("FileName", fileName.Split('.')[0]);
                 dicData.Add("FileUrl", URL.ToString());

@@ -46,10 +46,18 @@ namespace soldavik.UserComponent.ToolsComponent
                 SelectAudioUrl = openFileDialog.FileName;
                 OneAudio.Text = Path.GetFileName(openFileDialog.FileName);
 
-                using (AudioFileReader audioFile = new AudioFileReader(SelectAudioUrl))
+                try
                 {
-                    int duration = (int)audioFile.TotalTime.TotalMilliseconds;
-                    TotalMilliseconds = duration;
+                    using (AudioFileReader audioFile = new AudioFileReader(SelectAudioUrl))
+                    {
+                        int duration = (int)audioFile.TotalTime.TotalMilliseconds;
+                        TotalMilliseconds = duration;
+                    }
+                }
+                catch (Exception)
+                {
+                    //读不出音频时长时仍交由导出提取，提取不到会提示生成失败
+                    TotalMilliseconds = 0;
                 }
             }
         }

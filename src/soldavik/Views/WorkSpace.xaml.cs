@@ -333,7 +333,7 @@ namespace soldavik.Views
                 for (start = 0; start < strOriginBig.Length;)
                 {
                     int startIndex = strOriginBig.IndexOf("[", start);
-                    int endIndex = strOriginBig.IndexOf("]", start);
+                    int endIndex = strOriginBig.IndexOf("]", startIndex + 1);
                     if (startIndex != -1 && endIndex != -1)
                     {
                         TextEffect tex = new TextEffect();
