@@ -67,11 +67,19 @@ namespace soldavik.UserComponent
                 string bb = file.Substring(file.LastIndexOf('.') + 1);
                 DateTime dt = DateTime.Now;
                 Uri uri = null;
-                await Task.Run(() =>
+                try
                 {
-                    string urlpath = "web2/music/" + dt.Year.ToString() + "/" + dt.Month.ToString() + "/" + dt.Day.ToString() + "/" + APP.UserId + DateTimeOffset.Now.ToUnixTimeSeconds() + "." + bb;
-                    uri = AliyunOssUtil.upload(urlpath, filename);
-                });
+                    await Task.Run(() =>
+                    {
+                        string urlpath = "web2/music/" + dt.Year.ToString() + "/" + dt.Month.ToString() + "/" + dt.Day.ToString() + "/" + APP.UserId + DateTimeOffset.Now.ToUnixTimeSeconds() + "." + bb;
+                        uri = AliyunOssUtil.upload(urlpath, filename);
+                    });
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show("上传失败：" + ex.Message);
+                    return;
+                }
 
                 picture_1.Source = new BitmapImage(uri);
                 Picture_1 = uri.ToString();
@@ -94,11 +102,19 @@ namespace soldavik.UserComponent
                 string bb = file.Substring(file.LastIndexOf('.') + 1);
                 DateTime dt = DateTime.Now;
                 Uri uri = null;
-                await Task.Run(() =>
+                try
                 {
-                    string urlpath = "web2/music/" + dt.Year.ToString() + "/" + dt.Month.ToString() + "/" + dt.Day.ToString() + "/" + APP.UserId + DateTimeOffset.Now.ToUnixTimeSeconds() + "." + bb;
-                    uri = AliyunOssUtil.upload(urlpath, filename);
-                });
+                    await Task.Run(() =>
+                    {
+                        string urlpath = "web2/music/" + dt.Year.ToString() + "/" + dt.Month.ToString() + "/" + dt.Day.ToString() + "/" + APP.UserId + DateTimeOffset.Now.ToUnixTimeSeconds() + "." + bb;
+                        uri = AliyunOssUtil.upload(urlpath, filename);
+                    });
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show("上传失败：" + ex.Message);
+                    return;
+                }
 
                 picture_2.Source = new BitmapImage(uri);
                 Picture_2 = uri.ToString();
@@ -121,11 +137,19 @@ namespace soldavik.UserComponent
                 string bb = file.Substring(file.LastIndexOf('.') + 1);
                 DateTime dt = DateTime.Now;
                 Uri uri = null;
-                await Task.Run(() =>
+                try
                 {
-                    string urlpath = "web2/music/" + dt.Year.ToString() + "/" + dt.Month.ToString() + "/" + dt.Day.ToString() + "/" + APP.UserId + DateTimeOffset.Now.ToUnixTimeSeconds() + "." + bb;
-                    uri = AliyunOssUtil.upload(urlpath, filename);
-                });
+                    await Task.Run(() =>
+                    {
+                        string urlpath = "web2/music/" + dt.Year.ToString() + "/" + dt.Month.ToString() + "/" + dt.Day.ToString() + "/" + APP.UserId + DateTimeOffset.Now.ToUnixTimeSeconds() + "." + bb;
+                        uri = AliyunOssUtil.upload(urlpath, filename);
+                    });
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show("上传失败：" + ex.Message);
+                    return;
+                }
 
                 picture_3.Source = new BitmapImage(uri);
                 Picture_3 = uri.ToString();

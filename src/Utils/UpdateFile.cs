@@ -30,7 +30,17 @@ namespace soldavik.Utils
                 string fileName=filePath.Substring(filePath.LastIndexOf("\\")+1);
                 var dt = DateTime.Now;
                 var urlPath = "web2/" + fileType + "/" + dt.Year + "/" + dt.Month + "/" + dt.Day + "/" + APP.UserId+ DateTimeOffset.Now.ToUnixTimeSeconds() + "."+Type;
-                var URL = AliyunOssUtil.upload(urlPath, filePath);
+                Uri URL;
+                try
+                {
+                    URL = AliyunOssUtil.upload(urlPath, filePath);
+                }
+                catch (Exception ex)
+                {
+                    System.Windows.MessageBox.Show("上传失败：" + ex.Message);
+                    dicData.Add("FileName", "FileNameIsNo");
+                    return dicData;
+                }
                 dicData.Add("FileName", fileName.Split('.')[0]);
                 dicData.Add("FileUrl", URL.ToString());
                 return dicData;
