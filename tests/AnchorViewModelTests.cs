@@ -26,7 +26,7 @@ namespace soldavik.Tests
                 SqliteHelperUtil.Instance.insertModel(new CollectionModel("3", "tx_101001", "晓悦"));
 
                 var vm = new AnchorViewModel();
-                for (int i = 0; i < 300 && vm.AnchorTpyesDatas[0].Name == "数据加载中..."; i++) await Task.Delay(100);
+                for (int i = 0; i < 300 && vm.AnchorTpyesDatas.ToArray().LastOrDefault()?.Name != "情绪主播"; i++) await Task.Delay(100);
 
                 Assert.Equal(new[] { "热门", "男声", "女声", "广告", "情绪主播" }, vm.AnchorTpyesDatas.Select(t => t.Name));
                 Assert.Equal("1", vm.AnchorTpyesDatas[4].IsEmotionAnchor);
