@@ -51,6 +51,21 @@ namespace soldavik.UserComponent
             _mainWindow.CloseReportPopup();
         }
 
+        //后台上传，失败时提示并返回 false
+        private static async Task<bool> Upload(Action upload)
+        {
+            try
+            {
+                await Task.Run(upload);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("上传失败：" + ex.Message);
+                return false;
+            }
+        }
+
         //上传反馈截图
         private async void SelectPicture_1(object sender, MouseButtonEventArgs e)
         {
@@ -67,19 +82,11 @@ namespace soldavik.UserComponent
                 string bb = file.Substring(file.LastIndexOf('.') + 1);
                 DateTime dt = DateTime.Now;
                 Uri uri = null;
-                try
+                if (!await Upload(() =>
                 {
-                    await Task.Run(() =>
-                    {
-                        string urlpath = "web2/music/" + dt.Year.ToString() + "/" + dt.Month.ToString() + "/" + dt.Day.ToString() + "/" + APP.UserId + DateTimeOffset.Now.ToUnixTimeSeconds() + "." + bb;
-                        uri = AliyunOssUtil.upload(urlpath, filename);
-                    });
-                }
-                catch (Exception ex)
-                {
-                    MessageBox.Show("上传失败：" + ex.Message);
-                    return;
-                }
+                    string urlpath = "web2/music/" + dt.Year.ToString() + "/" + dt.Month.ToString() + "/" + dt.Day.ToString() + "/" + APP.UserId + DateTimeOffset.Now.ToUnixTimeSeconds() + "." + bb;
+                    uri = AliyunOssUtil.upload(urlpath, filename);
+                })) return;
 
                 picture_1.Source = new BitmapImage(uri);
                 Picture_1 = uri.ToString();
@@ -102,19 +109,11 @@ namespace soldavik.UserComponent
                 string bb = file.Substring(file.LastIndexOf('.') + 1);
                 DateTime dt = DateTime.Now;
                 Uri uri = null;
-                try
+                if (!await Upload(() =>
                 {
-                    await Task.Run(() =>
-                    {
-                        string urlpath = "web2/music/" + dt.Year.ToString() + "/" + dt.Month.ToString() + "/" + dt.Day.ToString() + "/" + APP.UserId + DateTimeOffset.Now.ToUnixTimeSeconds() + "." + bb;
-                        uri = AliyunOssUtil.upload(urlpath, filename);
-                    });
-                }
-                catch (Exception ex)
-                {
-                    MessageBox.Show("上传失败：" + ex.Message);
-                    return;
-                }
+                    string urlpath = "web2/music/" + dt.Year.ToString() + "/" + dt.Month.ToString() + "/" + dt.Day.ToString() + "/" + APP.UserId + DateTimeOffset.Now.ToUnixTimeSeconds() + "." + bb;
+                    uri = AliyunOssUtil.upload(urlpath, filename);
+                })) return;
 
                 picture_2.Source = new BitmapImage(uri);
                 Picture_2 = uri.ToString();
@@ -137,19 +136,11 @@ namespace soldavik.UserComponent
                 string bb = file.Substring(file.LastIndexOf('.') + 1);
                 DateTime dt = DateTime.Now;
                 Uri uri = null;
-                try
+                if (!await Upload(() =>
                 {
-                    await Task.Run(() =>
-                    {
-                        string urlpath = "web2/music/" + dt.Year.ToString() + "/" + dt.Month.ToString() + "/" + dt.Day.ToString() + "/" + APP.UserId + DateTimeOffset.Now.ToUnixTimeSeconds() + "." + bb;
-                        uri = AliyunOssUtil.upload(urlpath, filename);
-                    });
-                }
-                catch (Exception ex)
-                {
-                    MessageBox.Show("上传失败：" + ex.Message);
-                    return;
-                }
+                    string urlpath = "web2/music/" + dt.Year.ToString() + "/" + dt.Month.ToString() + "/" + dt.Day.ToString() + "/" + APP.UserId + DateTimeOffset.Now.ToUnixTimeSeconds() + "." + bb;
+                    uri = AliyunOssUtil.upload(urlpath, filename);
+                })) return;
 
                 picture_3.Source = new BitmapImage(uri);
                 Picture_3 = uri.ToString();

@@ -168,11 +168,7 @@ public partial class SetView : UserControl
             int    localVersion   = int.Parse("1.3.1".Replace(".", ""));
             if (localVersion < newVersion)
             {
-                //非强制更新由用户决定是否更新
-                if (mandatory == "1" || MessageBox.Show("发现新版本" + currentVersion + "，是否更新？", "提示", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
-                {
-                    _mainWindow!.ShowUpdate_Mandatory();
-                }
+                _mainWindow!.ShowUpdate(currentVersion, mandatory);
             }
             else
             {

@@ -255,11 +255,7 @@ namespace soldavik
 
                 if (currentVersion < newVersion)
                 {
-                    //非强制更新由用户决定是否更新
-                    if (mandatory == "1" || MessageBox.Show("发现新版本" + version + "，是否更新？", "提示", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
-                    {
-                        ShowUpdate_Mandatory();
-                    }
+                    ShowUpdate(version, mandatory);
                 }
 
                 Utils.UserInfo.UpdateSettingString("newversioncode", newversioncode);
@@ -688,6 +684,14 @@ namespace soldavik
         public void ShowUpdate_Mandatory()//显示强制更新
         {
             adornerLayer.Add(adornerUpdateMandatory);
+        }
+
+        public void ShowUpdate(string version, string mandatory)//有新版本：强制更新直接显示，否则由用户决定是否更新
+        {
+            if (mandatory == "1" || MessageBox.Show("发现新版本" + version + "，是否更新？", "提示", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+            {
+                ShowUpdate_Mandatory();
+            }
         }
 
         public void CloseUpdate_Mandatory()//关闭强制更新
