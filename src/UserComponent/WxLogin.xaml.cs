@@ -1,4 +1,3 @@
-using HandyControl.Controls;
 using System;
 using System.Linq;
 using System.Windows;

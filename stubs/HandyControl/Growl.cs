@@ -1,7 +1,5 @@
 // Stand-in for HandyControl (no package served): only Growl.Info, a message that
-// shows for a few seconds in a small window and closes itself. The empty namespaces
-// below exist only for the app's using lines; the last, `my`, is not HandyControl's:
-// the tool pages name it in their usings.
+// shows for a few seconds in a small window and closes itself.
 using System;
 using System.Windows;
 using System.Windows.Threading;
@@ -30,24 +28,4 @@ namespace HandyControl.Controls
             });
         }
     }
-}
-
-namespace HandyControl.Data
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace HandyControl.Properties.Langs
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace HandyControl.Tools.Extension
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace my
-{
-    internal static class NamespaceMarker { }
 }

@@ -1,5 +1,4 @@
 using FfmpegSdk;
-using HandyControl.Controls;
 using NAudio.Wave;
 using soldavik.Utils;
 using System;

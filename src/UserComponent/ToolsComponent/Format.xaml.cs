@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using my;
 using soldavik.Utils;
 
 namespace soldavik.UserComponent.ToolsComponent

@@ -1,5 +1,4 @@
 using FfmpegSdk;
-using my;
 using soldavik.Models;
 using System;
 using System.IO;

@@ -9,7 +9,6 @@ using System.Timers;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using my;
 using soldavik.Models;
 using soldavik.Utils;
 

@@ -10,7 +10,6 @@ using System.Timers;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using my;
 
 namespace soldavik.UserComponent.ToolsComponent
 {
