@@ -1,5 +1,3 @@
-using HandyControl.Controls;
-using HandyControl.Data;
 using soldavik.Models;
 using soldavik.Utils;
 using System;
@@ -88,7 +86,7 @@ namespace soldavik.UserComponent
 
             Text = text2;
             //调用多音字界面内标记全部
-            _mainWindow.RepalceAllPolyphonicWord(text2);
+            _mainWindow.ReplaceAllPolyphonicWord(text2);
         }
     }
 }
