@@ -98,7 +98,7 @@ namespace soldavik
         //控件初始化放到界面加载完
         private void MainWindow_Loaded(object sender, RoutedEventArgs e)
         {
-            //收缩算法框
+            //工作台
             workSpace = new Views.WorkSpace();
             workSpace.text.Text = Utils.UserInfo.GetSettingString("text");
 
@@ -251,7 +251,7 @@ namespace soldavik
 
                 int newVersion = int.Parse(version.Replace(".", ""));
 
-                int currentVersion = int.Parse("1.3.1".Replace(".", ""));
+                int currentVersion = int.Parse(Common.APP.CurrentVersion.Replace(".", ""));
 
                 if (currentVersion < newVersion)
                 {
@@ -290,7 +290,7 @@ namespace soldavik
 
             switch (menu)
             {
-                //收缩算法
+                //工作台
                 case "1":
                     frame.NavigationService.Navigate(workSpace);
                     break;
@@ -369,7 +369,7 @@ namespace soldavik
             Menu1.IsChecked = true;
             frame.NavigationService.Navigate(workSpace);
         }
-        public void checkedMenu_4()
+        public void checkedMenu_17()
         {
             Menu17.IsChecked = true;
             frame.NavigationService.Navigate(works);
@@ -845,7 +845,7 @@ namespace soldavik
         }
 
 
-        public void RepalceAllPolyphonicWord(string t)
+        public void ReplaceAllPolyphonicWord(string t)
         {
             workSpace.text.Text = t;
             workSpace.Text_TextChanged(null, null);
@@ -862,7 +862,7 @@ namespace soldavik
         }
         private void ShowUserInfo3(object sender, RoutedEventArgs e)
         {
-            checkedMenu_4();
+            checkedMenu_17();
         }
         private void ShowUserInfo5(object sender, RoutedEventArgs e)
         {

@@ -120,34 +120,34 @@ namespace soldavik.Api
         //语音合成
         public static Task<JObject> synth(JObject param)
         {
-            string newUrl = APP.NewlUrl + "c=12001&v=" + APP.NewVersion + "&a=winpyy&t=" + APP.TimeStamp;
+            string newUrl = APP.NewUrl + "c=12001&v=" + APP.NewVersion + "&a=winpyy&t=" + APP.TimeStamp;
             return NewRequest.requestSynth(newUrl, "synth", param);
         }
         //歌曲合成
         public static Task<JObject> addMusic(JObject param)
         {
-            string newUrl = APP.NewlUrl + "c=12002&v=" + APP.NewVersion + "&a=winpyy&t=" + APP.TimeStamp;
+            string newUrl = APP.NewUrl + "c=12002&v=" + APP.NewVersion + "&a=winpyy&t=" + APP.TimeStamp;
             return NewRequest.requestSynth(newUrl, "addMusic", param);
         }
         //智能拆句
         public static Task<JObject> splitText(JObject param)
         {
-            string newUrl = APP.NewlUrl + "c=12012&v=" + APP.NewVersion + "&a=winpyy&t=" + APP.TimeStamp;
+            string newUrl = APP.NewUrl + "c=12012&v=" + APP.NewVersion + "&a=winpyy&t=" + APP.TimeStamp;
             return NewRequest.requestSynth(newUrl, "splitText", param);
         }
         public static Task<JObject> createLrc(JObject param)
         {
-            string newUrl = APP.NewlUrl + "c=12013&v=" + APP.NewVersion + "&a=winpyy&t=" + APP.TimeStamp;
+            string newUrl = APP.NewUrl + "c=12013&v=" + APP.NewVersion + "&a=winpyy&t=" + APP.TimeStamp;
             return NewRequest.requestSynth(newUrl, "createLrc", param);
         }
         public static Task<JObject> synthV2(JObject param)
         {
-            string newUrl = APP.NewlUrl + "c=12014&v=" + APP.NewVersion + "&a=winpyy&t=" + APP.TimeStamp;
+            string newUrl = APP.NewUrl + "c=12014&v=" + APP.NewVersion + "&a=winpyy&t=" + APP.TimeStamp;
             return NewRequest.requestSynth(newUrl, "synthV2", param);
         }
         public static Task<JObject> connectAudio(JObject param)
         {
-            string newUrl = APP.NewlUrl + "c=12018&v=" + APP.NewVersion + "&a=winpyy&t=" + APP.TimeStamp;
+            string newUrl = APP.NewUrl + "c=12018&v=" + APP.NewVersion + "&a=winpyy&t=" + APP.TimeStamp;
             return NewRequest.requestSynth(newUrl, "connectAudio", param);
         }
         public static Task<JArray> GetProductInfo(JObject param)

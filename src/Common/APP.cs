@@ -30,7 +30,7 @@ namespace soldavik.Common
         public static string VipEndTime = Utils.UserInfo.GetSettingString("vipendtime");
         public static string SvipEndTime = Utils.UserInfo.GetSettingString("svipendtime");
         public static string Version = "4.0";
-        public static string TimeStamp =( Convert.ToInt64((DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, 0)).TotalMilliseconds)).ToString();
+        public static string TimeStamp = Convert.ToInt64((DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, 0)).TotalMilliseconds).ToString();
         /// <summary>
         /// 接口地址
         /// </summary>
@@ -39,9 +39,9 @@ namespace soldavik.Common
         public static string Share_mainData = "https://ser.voiceservice.example/share/share";//外链分享接口
         public static string BaseUrl_advertisement = "https://ser.voiceservice.example/bizad/ad/winpyeEvent";//广告
         public static string BaseUrl_Tuiwen = "https://sert.voiceservice.example/tuiwen/tts";//推文试音    
-        public static string Defualt_Lrc = "https://sv1.voiceservice.example/files/work/123.lrc";
-        public static string Defualt_Srt = "https://sv1.voiceservice.example/files/work/123.srt";
-        public static string NewlUrl = "https://ser.ttsprovider.example/tts/api/";//新域名
+        public static string Default_Lrc = "https://sv1.voiceservice.example/files/work/123.lrc";
+        public static string Default_Srt = "https://sv1.voiceservice.example/files/work/123.srt";
+        public static string NewUrl = "https://ser.ttsprovider.example/tts/api/";//新域名
         public static string ResourceUrl = "https://biz.ttsprovider.example/resource/api/";//资源接口
         public static string ProtocolUrl = "https://www.voiceservice.example/newapp/default/#/vipAgreement/xz?app=配音鱼&abb=示例信息&c=示例信息科技有限公司&type=mix2&appid=winpyy";//VIP协议
         public static int Coupon = 40;

@@ -18,7 +18,7 @@ namespace soldavik.UserComponent
         public LeftPopup()
         {
             InitializeComponent();
-            version.Text = "1.3.1";
+            version.Text = APP.CurrentVersion;
         }
 
         private void ShowAppletPopup(object sender, MouseEventArgs e)

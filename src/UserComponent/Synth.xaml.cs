@@ -80,7 +80,7 @@ namespace soldavik.UserComponent
         private void GoWorks(object sender, RoutedEventArgs e)
         {
             Close(sender, e);
-            MainWindow.Instance.checkedMenu_4();
+            MainWindow.Instance.checkedMenu_17();
         }
 
         private void Close(object sender, RoutedEventArgs e)

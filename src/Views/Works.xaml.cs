@@ -622,7 +622,7 @@ namespace soldavik.Views
             }
             else
             {
-                if (preSaveWorksSrt == APP.Defualt_Srt)
+                if (preSaveWorksSrt == APP.Default_Srt)
                 {
                     srt.Visibility = Visibility.Hidden;
                 }
