@@ -206,9 +206,9 @@ namespace soldavik
     
         private async void GetControl()
         {
-            //清理旧覆盖安装残留的"配音鱼.old"文件 - 每次启动顺手清理
+            //清理旧覆盖安装残留的"belvano.old"文件 - 每次启动顺手清理
             string dir = System.IO.Directory.GetCurrentDirectory();
-            string filePath = System.IO.Path.Combine(dir, "配音鱼.old");
+            string filePath = System.IO.Path.Combine(dir, "belvano.old");
             if (System.IO.File.Exists(filePath))
             {
                 try { System.IO.File.Delete(filePath); } catch (Exception) { Utils.Log.log("删除" + filePath + "失败!"); }
