@@ -266,9 +266,9 @@ namespace soldavik
         private void checkedMenu(object sender, RoutedEventArgs e)
         {
             //导航到其他界面 关闭播放列表 背景音乐列表  配音鱼列表
-            Utils.NAudioPlayerUtil.Instance.DisPose();
-            Utils.NAudioBgmPlayerUtil.Instance.DisPose();
-            Utils.AudioPlayer.Instance.DisPose();
+            Utils.NAudioPlayerUtil.Instance.Dispose();
+            Utils.NAudioBgmPlayerUtil.Instance.Dispose();
+            Utils.AudioPlayer.Instance.Dispose();
 
             //作品
             works.GoBack(null,null);

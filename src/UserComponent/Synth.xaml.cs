@@ -59,7 +59,7 @@ namespace soldavik.UserComponent
         {
             if (NAudioPlayerUtil.Instance.IsPlaying)
             {
-                NAudioPlayerUtil.Instance.DisPose();
+                NAudioPlayerUtil.Instance.Dispose();
                 return;
             }
             NAudioPlayerUtil.Instance.Play(transferData.intactUrl);
@@ -85,7 +85,7 @@ namespace soldavik.UserComponent
 
         private void Close(object sender, RoutedEventArgs e)
         {
-            NAudioPlayerUtil.Instance.DisPose();
+            NAudioPlayerUtil.Instance.Dispose();
             MainWindow.Instance.CloseSynth();
         }
     }

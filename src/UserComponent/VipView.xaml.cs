@@ -125,7 +125,7 @@ namespace soldavik.UserComponent
             isWxPay = 0;
             ApplyPaymentVisibility();
             papuo = 0;
-            dseconds = PyeTools.GetTimeStamp(false);
+            dseconds = PyeTools.GetSecondsToEndOfDay();
             this.Loaded += (sender, e) => VipView_Loaded(sender, e);
         }
 

@@ -18,7 +18,7 @@ namespace soldavik.Utils
 
         public void Play(string url, bool isSynth = false)
         {
-            DisPose();
+            Dispose();
             reader = new MediaFoundationReader(url);
             player = new WaveOutEvent();
             player.Init(reader);
@@ -26,7 +26,7 @@ namespace soldavik.Utils
             _isPlaying = true;
         }
 
-        public void DisPose()
+        public void Dispose()
         {
             _isPlaying = false;
             player?.Stop();

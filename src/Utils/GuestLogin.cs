@@ -33,7 +33,7 @@ namespace soldavik.Utils
 
                 JObject requestParamPlaintext = NewParam.requestParam("VisitorLogin", new JObject(), "0");
                 string requestParamJsonString = JsonConvert.SerializeObject(requestParamPlaintext);
-                string requestParamCiphertext = AES256Util.EncryptWithAES("10008", "winpyy", t, requestParamJsonString);
+                string requestParamCiphertext = AES256Util.EncryptWithAES("10008", APP.AppId, t, requestParamJsonString);
 
                 System.Net.ServicePointManager.SecurityProtocol =
                     System.Net.SecurityProtocolType.Tls |
@@ -64,7 +64,7 @@ namespace soldavik.Utils
                     JObject data = result_["data"] as JObject;
                     if (data == null && result_["data"] != null && result_["data"].Type == JTokenType.String)
                     {
-                        string plain = AES256Util.DecryptWithAES("10008", "winpyy", t, result_["data"].ToString());
+                        string plain = AES256Util.DecryptWithAES("10008", APP.AppId, t, result_["data"].ToString());
                         data = JsonConvert.DeserializeObject(plain) as JObject;
                     }
                     if (data == null)
@@ -267,7 +267,7 @@ namespace soldavik.Utils
                 string requestUrl = BizBaseApi + "c=" + "10009" + "&v=10.0&a=winpyy&t=" + t;
                 JObject request = NewParam.requestParam("VisitorLoginBind", param, "0");
                 request["base"]["sid"] = UserInfo.GetSettingString("sid");
-                string encrypted = AES256Util.EncryptWithAES("10009", "winpyy", t, request.ToString(Formatting.None));
+                string encrypted = AES256Util.EncryptWithAES("10009", APP.AppId, t, request.ToString(Formatting.None));
                 System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls | System.Net.SecurityProtocolType.Tls11 | System.Net.SecurityProtocolType.Tls12;
                 using (var client = new HttpClient())
                 using (var content = new StringContent(encrypted, Encoding.UTF8, "application/json"))
@@ -277,7 +277,7 @@ namespace soldavik.Utils
                     response.EnsureSuccessStatusCode();
                     var result = JObject.Parse(await response.Content.ReadAsStringAsync());
                     Log.log("绑定接口10009响应结构：" + NewRequestApi.DescribeLoginResponse(result));
-                    var data = NewRequestApi.ParseLoginResponse(result, value => AES256Util.DecryptWithAES("10009", "winpyy", t, value));
+                    var data = NewRequestApi.ParseLoginResponse(result, value => AES256Util.DecryptWithAES("10009", APP.AppId, t, value));
                     if (string.IsNullOrWhiteSpace((string)data["userid"]) || (string)data["userid"] == "0") throw new InvalidOperationException("绑定接口未返回有效账号，请稍后重试");
                     if (UserInfo.GetSettingString("guestid") != guestid) throw new InvalidOperationException("账号状态已变化，请重新打开绑定界面");
                     return data;
@@ -298,9 +298,9 @@ namespace soldavik.Utils
         {
             var param = new JObject
             {
-                { "authtype", "SMS" }, { "authcode", phone + "winpyy" }, { "authname", phone },
-                { "authunionid", phone + "winpyy" }, { "unionid", phone + "winpyy" },
-                { "authpassword", phone + "winpyy" }, { "name", phone }, { "telephone", phone },
+                { "authtype", "SMS" }, { "authcode", phone + APP.AppId }, { "authname", phone },
+                { "authunionid", phone + APP.AppId }, { "unionid", phone + APP.AppId },
+                { "authpassword", phone + APP.AppId }, { "name", phone }, { "telephone", phone },
                 { "smscode", smscode }
             };
             return BindGuest(param);
@@ -333,7 +333,7 @@ namespace soldavik.Utils
                 string requestUrl = "https://biz.voiceapp.example/biz/rights/c=10006&v=" + APP.NewVersion + "&a=winpyy&t=" + t;
                 JObject requestParamPlaintext = NewParam.requestParam("GetUserRight", new JObject(), "0");
                 string requestParamJsonString = JsonConvert.SerializeObject(requestParamPlaintext);
-                string requestParamCiphertext = AES256Util.EncryptWithAES("10006", "winpyy", t, requestParamJsonString);
+                string requestParamCiphertext = AES256Util.EncryptWithAES("10006", APP.AppId, t, requestParamJsonString);
 
                 System.Net.ServicePointManager.SecurityProtocol =
                     System.Net.SecurityProtocolType.Tls |
@@ -363,7 +363,7 @@ namespace soldavik.Utils
                     right = result_["data"] as JObject;
                     if (right == null && result_["data"] != null && result_["data"].Type == JTokenType.String)
                     {
-                        string plain = AES256Util.DecryptWithAES("10006", "winpyy", t, result_["data"].ToString());
+                        string plain = AES256Util.DecryptWithAES("10006", APP.AppId, t, result_["data"].ToString());
                         right = JsonConvert.DeserializeObject(plain) as JObject;
                     }
                 }

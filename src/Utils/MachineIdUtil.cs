@@ -34,7 +34,6 @@ namespace soldavik.Utils
         /// <returns></returns>
         public static string GetDiskVolumeSerialNumber()
         {
-            ManagementClass clas = new ManagementClass("Win32_NetworkAdapterConfiguration");
             //construct management object using disk logicaldisk
            ManagementObject disk = new ManagementObject(@"win32_logicaldisk.deviceid=""c:""");
             // get disk properties

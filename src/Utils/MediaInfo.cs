@@ -39,10 +39,9 @@ namespace soldavik.Utils
             try
             {
                 AudioFileReader audioReading = new AudioFileReader(path);
-                TimeSpan ElapsedTime = audioReading.TotalTime;
-                Double ElapsedSeconds = ElapsedTime.TotalSeconds;//总秒数
+                double elapsedSeconds = audioReading.TotalTime.TotalSeconds;//总秒数
                 audioReading.Dispose();
-                return ElapsedSeconds;
+                return elapsedSeconds;
 
             }
             catch (Exception ex)

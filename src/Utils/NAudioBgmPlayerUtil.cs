@@ -16,7 +16,7 @@ namespace soldavik.Utils
 
         public void Play(string url)
         {
-            this.DisPose();
+            this.Dispose();
             _url = url;
             //判断播放状态
             if (player != null && player.PlaybackState != PlaybackState.Stopped)
@@ -34,7 +34,7 @@ namespace soldavik.Utils
             _isPlaying = true;
 
         }
-        public void DisPose()
+        public void Dispose()
         {
             _isPlaying = false;
             if (player != null) { 

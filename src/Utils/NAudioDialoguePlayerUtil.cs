@@ -16,10 +16,10 @@ namespace soldavik.Utils
 
         public void Play(string url)
         {
-            this.DisPose();
-            NAudioPlayerUtil.Instance.DisPose();
-            NAudioPlayerAnchorUtil.Instance.DisPose();
-            NAudioBgmPlayerUtil.Instance.DisPose();
+            this.Dispose();
+            NAudioPlayerUtil.Instance.Dispose();
+            NAudioPlayerAnchorUtil.Instance.Dispose();
+            NAudioBgmPlayerUtil.Instance.Dispose();
             _url = url;
             if (player != null && player.PlaybackState != PlaybackState.Stopped)
             {
@@ -37,7 +37,7 @@ namespace soldavik.Utils
             _isPlaying = true;
            
         }
-        public void DisPose()
+        public void Dispose()
         {
             PlaybackVersion++;
             if (player != null) {
@@ -48,7 +48,7 @@ namespace soldavik.Utils
                 this.player = null;
                 this.reader?.Dispose();
                 this.reader = null;
-                NAudioBgmPlayerUtil.Instance.DisPose();
+                NAudioBgmPlayerUtil.Instance.Dispose();
               
                 _isPlaying = false;
                 Common.Delegate_DialoguePlayStopped.Send = "1";

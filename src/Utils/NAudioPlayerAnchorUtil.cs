@@ -18,9 +18,9 @@ namespace soldavik.Utils
 
         public void Play(string url,bool isSynth= false)
         {
-            NAudioPlayerUtil.Instance.DisPose();
-            NAudioBgmPlayerUtil.Instance.DisPose();
-            this.DisPose();
+            NAudioPlayerUtil.Instance.Dispose();
+            NAudioBgmPlayerUtil.Instance.Dispose();
+            this.Dispose();
            
              _isSwitchPlayer = false;
              _isSynth = isSynth;
@@ -44,7 +44,7 @@ namespace soldavik.Utils
 
 
         }
-        public void DisPose()
+        public void Dispose()
         {
             if (player != null) {
                 _isPlaying = false;

@@ -20,9 +20,9 @@ namespace soldavik.Utils
 
         public void Play(string url,bool isSynth=false)
         {
-            NAudioPlayerAnchorUtil.Instance.DisPose();
-            NAudioDialoguePlayerUtil.Instance.DisPose();
-            this.DisPose();
+            NAudioPlayerAnchorUtil.Instance.Dispose();
+            NAudioDialoguePlayerUtil.Instance.Dispose();
+            this.Dispose();
             _isSwitchPlayer = false;
             _isSynth = isSynth;
             //判断播放状态
@@ -43,7 +43,7 @@ namespace soldavik.Utils
             _isPlaying = true;
 
         }
-      public void DisPose()
+      public void Dispose()
         {
             if (player != null) { 
             _isPlaying = false;

@@ -53,7 +53,6 @@ namespace soldavik.Utils
             {
                 try
                 {
-                    var pinyinSetting = new Pinyin4net.Format.HanyuPinyinOutputFormat();
                     string[] ss = Pinyin4net.PinyinHelper.ToHanyuPinyinStringArray(c);
 
                     if (ss == null) continue;

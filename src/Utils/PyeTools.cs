@@ -65,13 +65,12 @@ namespace soldavik.Utils
             }
         }
 
-        public static int GetTimeStamp(bool isMillisecond = false)
+        public static int GetSecondsToEndOfDay()
         {
             DateTime nowTime = DateTime.Now;
             DateTime endTime = new DateTime(nowTime.Year, nowTime.Month, nowTime.Day, 23, 59, 59);
             TimeSpan ts = endTime.Subtract(nowTime);
-            long totalSeconds = (long)ts.TotalSeconds; // 获取从现在到今天结束的总秒数
-            return (int)totalSeconds; // 强制转换为 int 类型
+            return (int)ts.TotalSeconds; // 从现在到今天结束的总秒数
         }
 
 

@@ -25,8 +25,7 @@ namespace soldavik.Utils
                 string value = ConfigurationManager.AppSettings[settingName];
                 if (value == null) { return ""; }
                 if ("" == value) return "";
-                var valueName = DesUtil.Decrypt(value, "KEY_HERE");
-                return valueName;
+                return DesUtil.Decrypt(value, "KEY_HERE");
             }
             catch (Exception ex)
             {
@@ -46,10 +45,7 @@ namespace soldavik.Utils
             {
                 cfa.AppSettings.Settings.Remove(settingName);
             }
-            string url = DesUtil.Encrypt(valueName, "KEY_HERE");
-
-
-            cfa.AppSettings.Settings.Add(settingName, url);
+            cfa.AppSettings.Settings.Add(settingName, DesUtil.Encrypt(valueName, "KEY_HERE"));
             cfa.Save(ConfigurationSaveMode.Modified);
             ConfigurationManager.RefreshSection("appSettings");
         }

@@ -50,7 +50,7 @@ namespace soldavik.Views
 
         private void StopPlay()
         {
-            NAudioBgmPlayerUtil.Instance.DisPose();
+            NAudioBgmPlayerUtil.Instance.Dispose();
             if (playingModel != null) playingModel.isPlaying = false;
             playingModel = null;
         }

@@ -157,7 +157,7 @@ namespace soldavik.Views
 
             showSvipSavePopup.IsOpen = false;
             _mainWindow.ShowDubbingAnchor();
-            NAudioPlayerUtil.Instance.DisPose();
+            NAudioPlayerUtil.Instance.Dispose();
 
 
         }
@@ -168,7 +168,7 @@ namespace soldavik.Views
         {
 
             _mainWindow.ShowBackgroundMusic();
-            NAudioPlayerUtil.Instance.DisPose();
+            NAudioPlayerUtil.Instance.Dispose();
 
 
         }
@@ -536,9 +536,9 @@ namespace soldavik.Views
         //播放完成，恢复预览功能
         private void Playing(object sender, RoutedEventArgs e)
         {
-            NAudioPlayerUtil.Instance.DisPose();
-            NAudioBgmPlayerUtil.Instance.DisPose();
-            NAudioDialoguePlayerUtil.Instance.DisPose();
+            NAudioPlayerUtil.Instance.Dispose();
+            NAudioBgmPlayerUtil.Instance.Dispose();
+            NAudioDialoguePlayerUtil.Instance.Dispose();
             ChangePlayStatus("-1");
 
 

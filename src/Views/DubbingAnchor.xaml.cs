@@ -61,7 +61,7 @@ namespace soldavik.Views
 
         private void StopPlay()
         {
-            Utils.NAudioPlayerAnchorUtil.Instance.DisPose();
+            Utils.NAudioPlayerAnchorUtil.Instance.Dispose();
 
             if (selectAnchorModel != null)
             {
@@ -79,7 +79,7 @@ namespace soldavik.Views
             DubbingAnchorModel dubbingAnchorModel = (sender as FrameworkElement).DataContext as DubbingAnchorModel;
             if (dubbingAnchorModel.isPlaying == true)
             {
-                Utils.NAudioPlayerAnchorUtil.Instance.DisPose();
+                Utils.NAudioPlayerAnchorUtil.Instance.Dispose();
                 dubbingAnchorModel.isPlaying = false;
             }
             else
@@ -109,7 +109,7 @@ namespace soldavik.Views
 
             if (dubbingAnchorModel.isPlaying == true)
             {
-                Utils.NAudioPlayerAnchorUtil.Instance.DisPose();
+                Utils.NAudioPlayerAnchorUtil.Instance.Dispose();
                 dubbingAnchorModel.isPlaying = false;
             }
             else

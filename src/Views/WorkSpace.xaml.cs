@@ -97,7 +97,7 @@ namespace soldavik.Views
                 if ("1" == current)
                 {
                     ChangePlayStatus("-1");
-                    NAudioBgmPlayerUtil.Instance.DisPose();
+                    NAudioBgmPlayerUtil.Instance.Dispose();
                 }
                 else
                 {
@@ -482,7 +482,7 @@ namespace soldavik.Views
             _mainWindow.CloseBackgroundMusic();
             _mainWindow.ShowBackgroundMusic();
             //停止试听
-            NAudioPlayerUtil.Instance.DisPose();
+            NAudioPlayerUtil.Instance.Dispose();
             intactRawUrl = string.Empty;
             aigcMp3Path = string.Empty;
         }
@@ -743,8 +743,8 @@ namespace soldavik.Views
         }
         private void Playing(object sender, RoutedEventArgs e)
         {
-            NAudioPlayerUtil.Instance.DisPose();
-            NAudioBgmPlayerUtil.Instance.DisPose();
+            NAudioPlayerUtil.Instance.Dispose();
+            NAudioBgmPlayerUtil.Instance.Dispose();
             ChangePlayStatus("-1");
         }
         private async void PlayStopped()
@@ -752,7 +752,7 @@ namespace soldavik.Views
             ChangePlayStatus("-1");
             if (splitData.totalFrames == 1)
             {
-                NAudioBgmPlayerUtil.Instance.DisPose();
+                NAudioBgmPlayerUtil.Instance.Dispose();
                 return;
             }
             if (splitData.currentPlayFrame < splitData.totalFrames)
@@ -766,7 +766,7 @@ namespace soldavik.Views
             }
             else
             {
-                NAudioBgmPlayerUtil.Instance.DisPose();
+                NAudioBgmPlayerUtil.Instance.Dispose();
             }
             if (splitData.currentPlayFrame < splitData.totalFrames)
             {
@@ -967,7 +967,7 @@ namespace soldavik.Views
             showSvipSavePopup.IsOpen = false;
             _mainWindow.ShowDubbingAnchor();
             //停止试听
-            NAudioPlayerUtil.Instance.DisPose();
+            NAudioPlayerUtil.Instance.Dispose();
             intactRawUrl = string.Empty;
             aigcMp3Path = string.Empty;
         }

@@ -30,10 +30,3 @@ namespace Pinyin4net
         }
     }
 }
-
-namespace Pinyin4net.Format
-{
-    public class HanyuPinyinOutputFormat
-    {
-    }
-}
