@@ -69,7 +69,7 @@ namespace soldavik.Tests
         {
             answer = (c, key) => DesUtil.Encrypt("{\"status\":\"0\",\"newversioncode\":\"1.3.2|0\",\"AnchorDetailVersion\":\"240\"}", key);
             // 时间戳从未取到过时，后续请求按时差 0 计
-            Request.i = 1;
+            Request.requestCount = 1;
             UserInfo.UpdateSettingString("time_diff", "");
 
             JObject result = await RequestApi.GrayControl(null);

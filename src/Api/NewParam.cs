@@ -14,7 +14,7 @@ namespace soldavik.Api
         {
             JObject headerParam = new JObject();
             headerParam.Add("df", APP.Df);
-            headerParam.Add("version", "1.3.1");
+            headerParam.Add("version", APP.CurrentVersion);
 
             if (UserInfo.GetSettingString("userid") != null && UserInfo.GetSettingString("userid").Length > 0)
             {

@@ -112,9 +112,9 @@ namespace soldavik.Api
             Trace.WriteLine("requestUrl----------" + requestUrl);
             Trace.WriteLine("requestParamPlaintext----------" + requestParamPlaintext?.ToString());
             var parameter = ParseUrlParameters(requestUrl);
-            String testCurrent = GetParameterValue(parameter, "c");
-            String testAppKey = GetParameterValue(parameter, "a");
-            String testTimestamp = GetParameterValue(parameter, "t");
+            String interfaceCode = GetParameterValue(parameter, "c");
+            String appKey = GetParameterValue(parameter, "a");
+            String timestamp = GetParameterValue(parameter, "t");
 
             // 禁用代理
             HttpClientHandler handler = new HttpClientHandler
@@ -127,7 +127,7 @@ namespace soldavik.Api
 
             String requestParamJsonString = JsonConvert.SerializeObject(requestParamPlaintext);
 
-            String requestParamCiphertext = AES256Util.EncryptWithAES(testCurrent, testAppKey, testTimestamp, requestParamJsonString);
+            String requestParamCiphertext = AES256Util.EncryptWithAES(interfaceCode, appKey, timestamp, requestParamJsonString);
 
             StringContent requestParam = new StringContent(requestParamCiphertext, Encoding.UTF8, "application/json");
 
@@ -136,8 +136,8 @@ namespace soldavik.Api
             String result = response.Content.ReadAsStringAsync().Result;
             Trace.WriteLine("result----------" + result);
 
-            JObject aaa = JObject.Parse(result);
-            if (aaa.ContainsKey("code") && !"200".Equals(aaa["code"].ToString()))
+            JObject resultJson = JObject.Parse(result);
+            if (resultJson.ContainsKey("code") && !"200".Equals(resultJson["code"].ToString()))
             {
                 String title = "";
                 if ("1".Equals(UserInfo.GetSettingString("vipstatus")))
@@ -147,7 +147,7 @@ namespace soldavik.Api
                 {
                     title = "请开通会员";
                 }
-                String message = aaa["message"].ToString();
+                String message = resultJson["message"].ToString();
                 if ((cmd == "synth" || cmd == "synthV2") && (message.Contains("不足") || message.Contains("积分") || message.Contains("字符")))
                 {
                     message = "1".Equals(UserInfo.GetSettingString("vipstatus")) ? "积分不足，购买加油包可继续生成" : "积分不足，开通会员后继续生成";
@@ -174,7 +174,7 @@ namespace soldavik.Api
                 return null;
             }
 
-            String responseCiphertext = aaa["data"].ToString();
+            String responseCiphertext = resultJson["data"].ToString();
             JObject responsePlaintext = JObject.Parse(responseCiphertext);
 
             return responsePlaintext;
@@ -190,16 +190,16 @@ namespace soldavik.Api
                 Console.WriteLine("requestUrl:" + requestUrl);
                 Console.WriteLine("requestParamPlaintext:" + requestParamPlaintext?.ToString());
                 var parameter = ParseUrlParameters(requestUrl);
-                String testCurrent = GetParameterValue(parameter, "c");
-                String testAppKey = GetParameterValue(parameter, "a");
-                String testTimestamp = GetParameterValue(parameter, "t");
+                String interfaceCode = GetParameterValue(parameter, "c");
+                String appKey = GetParameterValue(parameter, "a");
+                String timestamp = GetParameterValue(parameter, "t");
 
                 Uri requestUri = new Uri(requestUrl);
                 HttpClient client = new HttpClient();
 
                 String requestParamJsonString = JsonConvert.SerializeObject(requestParamPlaintext);
 
-                String requestParamCiphertext = AES256Util.EncryptWithAES(testCurrent, testAppKey, testTimestamp, requestParamJsonString);
+                String requestParamCiphertext = AES256Util.EncryptWithAES(interfaceCode, appKey, timestamp, requestParamJsonString);
 
                 StringContent requestParam = new StringContent(requestParamCiphertext, Encoding.UTF8, "application/json");
 
@@ -319,16 +319,16 @@ namespace soldavik.Api
                 Console.WriteLine("requestUrl:" + requestUrl);
                 Console.WriteLine("requestParamPlaintext:" + requestParamPlaintext?.ToString());
                 var parameter = ParseUrlParameters(requestUrl);
-                String testCurrent = GetParameterValue(parameter, "c");
-                String testAppKey = GetParameterValue(parameter, "a");
-                String testTimestamp = GetParameterValue(parameter, "t");
+                String interfaceCode = GetParameterValue(parameter, "c");
+                String appKey = GetParameterValue(parameter, "a");
+                String timestamp = GetParameterValue(parameter, "t");
 
                 Uri requestUri = new Uri(requestUrl);
                 HttpClient client = new HttpClient();
 
                 String requestParamJsonString = JsonConvert.SerializeObject(requestParamPlaintext);
 
-                String requestParamCiphertext = AES256Util.EncryptWithAES(testCurrent, testAppKey, testTimestamp, requestParamJsonString);
+                String requestParamCiphertext = AES256Util.EncryptWithAES(interfaceCode, appKey, timestamp, requestParamJsonString);
 
                 StringContent requestParam = new StringContent(requestParamCiphertext, Encoding.UTF8, "application/json");
 
@@ -356,9 +356,9 @@ namespace soldavik.Api
                 Console.WriteLine("requestUrl:" + requestUrl);
                 Console.WriteLine("requestParamPlaintext:" + requestParamPlaintext?.ToString());
                 var parameter = ParseUrlParameters(requestUrl);
-                String testCurrent = GetParameterValue(parameter, "c");
-                String testAppKey = GetParameterValue(parameter, "a");
-                String testTimestamp = GetParameterValue(parameter, "t");
+                String interfaceCode = GetParameterValue(parameter, "c");
+                String appKey = GetParameterValue(parameter, "a");
+                String timestamp = GetParameterValue(parameter, "t");
 
                 Uri requestUri = new Uri(requestUrl);
 
@@ -367,7 +367,7 @@ namespace soldavik.Api
 
                 String requestParamJsonString = JsonConvert.SerializeObject(requestParamPlaintext);
 
-                String requestParamCiphertext = AES256Util.EncryptWithAES(testCurrent, testAppKey, testTimestamp, requestParamJsonString);
+                String requestParamCiphertext = AES256Util.EncryptWithAES(interfaceCode, appKey, timestamp, requestParamJsonString);
 
                 StringContent requestParam = new StringContent(requestParamCiphertext, Encoding.UTF8, "application/json");
 

@@ -58,10 +58,10 @@ namespace soldavik.Api
         private static async Task<JObject> RequestLogin(string c, string command, JObject param)
         {
             string timestamp = Convert.ToInt64((DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds).ToString();
-            string url = "https://biz.example/biz/base/api/c=" + c + "&v=" + LoginApiVersion + "&a=winpyy&t=" + timestamp;
+            string url = "https://biz.example/biz/base/api/c=" + c + "&v=" + LoginApiVersion + "&a=" + APP.AppId + "&t=" + timestamp;
             JObject request = NewParam.requestParam(command, param, "0");
             request["base"]["sid"] = UserInfo.GetSettingString("sid");
-            string encrypted = AES256Util.EncryptWithAES(c, "winpyy", timestamp, request.ToString(Formatting.None));
+            string encrypted = AES256Util.EncryptWithAES(c, APP.AppId, timestamp, request.ToString(Formatting.None));
             System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls
                 | System.Net.SecurityProtocolType.Tls11 | System.Net.SecurityProtocolType.Tls12;
             using (var handler = new System.Net.Http.HttpClientHandler { Proxy = null })
@@ -73,7 +73,7 @@ namespace soldavik.Api
                 response.EnsureSuccessStatusCode();
                 JObject result = JObject.Parse(await response.Content.ReadAsStringAsync());
                 Log.log("登录接口 " + c + " 响应结构：" + DescribeLoginResponse(result));
-                return ParseLoginResponse(result, value => AES256Util.DecryptWithAES(c, "winpyy", timestamp, value));
+                return ParseLoginResponse(result, value => AES256Util.DecryptWithAES(c, APP.AppId, timestamp, value));
             }
         }
 
@@ -120,60 +120,60 @@ namespace soldavik.Api
         //语音合成
         public static Task<JObject> synth(JObject param)
         {
-            string newUrl = APP.NewUrl + "c=12001&v=" + APP.NewVersion + "&a=winpyy&t=" + APP.TimeStamp;
+            string newUrl = APP.NewUrl + "c=12001&v=" + APP.NewVersion + "&a=" + APP.AppId + "&t=" + APP.TimeStamp;
             return NewRequest.requestSynth(newUrl, "synth", param);
         }
         //歌曲合成
         public static Task<JObject> addMusic(JObject param)
         {
-            string newUrl = APP.NewUrl + "c=12002&v=" + APP.NewVersion + "&a=winpyy&t=" + APP.TimeStamp;
+            string newUrl = APP.NewUrl + "c=12002&v=" + APP.NewVersion + "&a=" + APP.AppId + "&t=" + APP.TimeStamp;
             return NewRequest.requestSynth(newUrl, "addMusic", param);
         }
         //智能拆句
         public static Task<JObject> splitText(JObject param)
         {
-            string newUrl = APP.NewUrl + "c=12012&v=" + APP.NewVersion + "&a=winpyy&t=" + APP.TimeStamp;
+            string newUrl = APP.NewUrl + "c=12012&v=" + APP.NewVersion + "&a=" + APP.AppId + "&t=" + APP.TimeStamp;
             return NewRequest.requestSynth(newUrl, "splitText", param);
         }
         public static Task<JObject> createLrc(JObject param)
         {
-            string newUrl = APP.NewUrl + "c=12013&v=" + APP.NewVersion + "&a=winpyy&t=" + APP.TimeStamp;
+            string newUrl = APP.NewUrl + "c=12013&v=" + APP.NewVersion + "&a=" + APP.AppId + "&t=" + APP.TimeStamp;
             return NewRequest.requestSynth(newUrl, "createLrc", param);
         }
         public static Task<JObject> synthV2(JObject param)
         {
-            string newUrl = APP.NewUrl + "c=12014&v=" + APP.NewVersion + "&a=winpyy&t=" + APP.TimeStamp;
+            string newUrl = APP.NewUrl + "c=12014&v=" + APP.NewVersion + "&a=" + APP.AppId + "&t=" + APP.TimeStamp;
             return NewRequest.requestSynth(newUrl, "synthV2", param);
         }
         public static Task<JObject> connectAudio(JObject param)
         {
-            string newUrl = APP.NewUrl + "c=12018&v=" + APP.NewVersion + "&a=winpyy&t=" + APP.TimeStamp;
+            string newUrl = APP.NewUrl + "c=12018&v=" + APP.NewVersion + "&a=" + APP.AppId + "&t=" + APP.TimeStamp;
             return NewRequest.requestSynth(newUrl, "connectAudio", param);
         }
         public static Task<JArray> GetProductInfo(JObject param)
         {
-            string newUrl = "https://biz.example/biz/product/c=10201&v=" + APP.NewVersion + "&a=winpyy&t=" + APP.TimeStamp;
+            string newUrl = "https://biz.example/biz/product/c=10201&v=" + APP.NewVersion + "&a=" + APP.AppId + "&t=" + APP.TimeStamp;
             return NewRequest.DecryptArray(newUrl, "GetProductInfo", param);
         }
         public static Task<JObject> WxUnifiedOrder(JObject param)
         {
-            string newUrl = "https://biz.example/biz/base/c=10401&v=" + APP.NewVersion + "&a=winpyy&t=" + APP.TimeStamp;
+            string newUrl = "https://biz.example/biz/base/c=10401&v=" + APP.NewVersion + "&a=" + APP.AppId + "&t=" + APP.TimeStamp;
             return NewRequest.RequestData(newUrl, "WxUnifiedOrder", param);
         }
         public static Task<JObject> AliUnifiedOrder(JObject param)
         {
-            string newUrl = "https://biz.example/biz/base/c=10402&v=" + APP.NewVersion + "&a=winpyy&t=" + APP.TimeStamp;
+            string newUrl = "https://biz.example/biz/base/c=10402&v=" + APP.NewVersion + "&a=" + APP.AppId + "&t=" + APP.TimeStamp;
             return NewRequest.RequestData(newUrl, "AliUnifiedOrder", param);
         }
         public static Task<JObject> GetCouponInfo(JObject param)
         {
-            string newUrl = "https://biz.example/biz/base/api/c=10202&v=" + APP.NewVersion + "&a=winpyy&t=" + APP.TimeStamp;
+            string newUrl = "https://biz.example/biz/base/api/c=10202&v=" + APP.NewVersion + "&a=" + APP.AppId + "&t=" + APP.TimeStamp;
             return NewRequest.DecryptData(newUrl, "GetCouponInfo", param);
         }
         public static async Task<JObject> GetUserRight(JObject param)
         {//GetUserRight    10006
             string accountId = UserInfo.GetSettingString("userid");
-            string requestUrl = "https://biz.example/biz/rights/c=10006&v=" + APP.NewVersion + "&a=winpyy&t=" + APP.TimeStamp;
+            string requestUrl = "https://biz.example/biz/rights/c=10006&v=" + APP.NewVersion + "&a=" + APP.AppId + "&t=" + APP.TimeStamp;
             var rights = await NewRequest.DecryptData(requestUrl, "GetUserRight", param);
             if (accountId != UserInfo.GetSettingString("userid")) return null;
             var returnedAccountId = (string)rights?["userid"];
@@ -183,7 +183,7 @@ namespace soldavik.Api
         }
         public static Task<JObject> UserRightRecord(JObject param)
         {//UserRightRecord   10093
-            string newUrl = "https://biz.example/biz/rights/c=10093&v=" + APP.NewVersion + "&a=winpyy&t=" + APP.TimeStamp;
+            string newUrl = "https://biz.example/biz/rights/c=10093&v=" + APP.NewVersion + "&a=" + APP.AppId + "&t=" + APP.TimeStamp;
             return NewRequest.DecryptData(newUrl, "UserRightRecord", param);
         }
 

@@ -12,7 +12,7 @@ namespace soldavik.Api
             JObject requestJson = new JObject();
 
             requestJson.Add("ap", "wifi");
-            requestJson.Add("appid", "winpyy");
+            requestJson.Add("appid", APP.AppId);
             requestJson.Add("d", UserInfo.GetSettingString("machineId"));
             requestJson.Add("deviceid", UserInfo.GetSettingString("machineId"));
             requestJson.Add("lg", "zh_hans");
@@ -25,7 +25,7 @@ namespace soldavik.Api
 
             requestJson.Add("sha1", "YOUR_SHA1");
             requestJson.Add("sign", "YOUR_SIGN");
-            requestJson.Add("version", "1.3.1");//app最新版本号
+            requestJson.Add("version", APP.CurrentVersion);//app最新版本号
 
             requestJson.Add("timestamp", time == "0" ? Convert.ToInt64((DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, 0)).TotalMilliseconds).ToString() : time);
             string viptype = string.Empty;
@@ -42,7 +42,7 @@ namespace soldavik.Api
             requestParamChip.Add("cmd", cmd);
             requestParamChip.Add("base", requestJson);
             requestParamChip.Add("param", param);
-            requestParamChip.Add("appid", "winpyy");
+            requestParamChip.Add("appid", APP.AppId);
             return requestParamChip;
         }
 

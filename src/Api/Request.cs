@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using soldavik.Common;
 using soldavik.Utils;
 
 namespace soldavik.Api
@@ -43,19 +44,19 @@ namespace soldavik.Api
             for (int i = 0; i < machineId.Length; i += 4) {
                 aeskey += machineId[i];
             }
-            string requestParamCiphertext = AesUtil.Encrypt(requestParamJsonString, "winp" + key + aeskey, "");
+            string requestParamCiphertext = AesUtil.Encrypt(requestParamJsonString, APP.WinKeyPreFix + key + aeskey, "");
 
             StringContent requestParam = new StringContent(requestParamCiphertext, Encoding.UTF8, "application/json");
             var response = await client.PostAsync(requestUrl, requestParam);
             string result = response.Content.ReadAsStringAsync().Result;
             Console.WriteLine("result---" + result);
             //将字符串反序列化字典
-            JObject aaa = JObject.Parse(result);
-            if (aaa.ContainsKey("code") && "200" != aaa["code"].ToString() ) {
-                MessageBoxResult result1 = MessageBox.Show(aaa["message"].ToString(), "提示",
+            JObject resultJson = JObject.Parse(result);
+            if (resultJson.ContainsKey("code") && "200" != resultJson["code"].ToString() ) {
+                MessageBoxResult result1 = MessageBox.Show(resultJson["message"].ToString(), "提示",
                         MessageBoxButton.OKCancel);
                 if (result1 == MessageBoxResult.OK) {
-                    if(aaa["message"].ToString().Contains("积分") && aaa["message"].ToString().Contains("购买") && "1" == UserInfo.GetSettingString("vipstatus")) {
+                    if(resultJson["message"].ToString().Contains("积分") && resultJson["message"].ToString().Contains("购买") && "1" == UserInfo.GetSettingString("vipstatus")) {
                         MainWindow _mainWindow = Application.Current.Windows.Cast<Window>()
                             .FirstOrDefault(window => window is MainWindow) as MainWindow;
                         _mainWindow.ShowOilPopup();
@@ -63,23 +64,23 @@ namespace soldavik.Api
                 }
                 return null;
             }
-            string responseCiphertext = aaa["data"].ToString();
-            string responseData = AesUtil.Decrypt(responseCiphertext, "winp" + key + aeskey, "");
+            string responseCiphertext = resultJson["data"].ToString();
+            string responseData = AesUtil.Decrypt(responseCiphertext, APP.WinKeyPreFix + key + aeskey, "");
             Console.WriteLine("responseData---" + responseData);
 
             return JObject.Parse(responseData);
         }
 
         /// <summary>
-        /// 网络请求重试次数
+        /// 已发出的请求次数：首次请求先取服务器时间
         /// </summary>
-        public static int i = 0;
+        public static int requestCount = 0;
         public static async Task<JObject> request(string requestUrl, string cmd, JObject param)
         {
             #region 获取网络请求时间
             ////获取时间戳
             string time = "0";
-            if (Request.i == 0) {
+            if (Request.requestCount == 0) {
                 try {
                     var timestampResult = await RequestApi.GetTimestamp(null);
                     if (timestampResult != null && timestampResult["timestamp"] != null) {
@@ -104,7 +105,7 @@ namespace soldavik.Api
             #endregion
 
             JObject requestParamPlaintext = Param.requestParam(cmd, param, time);
-            Request.i++;
+            Request.requestCount++;
             var handler = new HttpClientHandler
             {
                 Proxy = null
@@ -112,9 +113,8 @@ namespace soldavik.Api
             var client = new HttpClient(handler);
             string requestParamJsonString = JsonConvert.SerializeObject(requestParamPlaintext);
             string machineId = UserInfo.GetSettingString("machineId");
-            string aeskey = "";
             //取出字符  动态加密key
-            aeskey = machineId[3].ToString() + machineId[7].ToString() + machineId[11].ToString() + machineId[15].ToString();
+            string aeskey = machineId[3].ToString() + machineId[7].ToString() + machineId[11].ToString() + machineId[15].ToString();
             string requestParamCiphertext = DesUtil.Encrypt(requestParamJsonString, requestUrl.Replace("c=", "|").Split('|')[1].Split('&')[0] + aeskey);
             string requestKey = requestUrl.Replace("c=", "|").Split('|')[1].Split('&')[0] + aeskey;
 
@@ -193,8 +193,7 @@ namespace soldavik.Api
             var client = new HttpClient(handler);
             string requestParamJsonString = JsonConvert.SerializeObject(requestParamPlaintext);
             string machineId = UserInfo.GetSettingString("machineId");
-            string aeskey = "";
-            aeskey = machineId[3].ToString() + machineId[7].ToString() + machineId[11].ToString() + machineId[15].ToString();
+            string aeskey = machineId[3].ToString() + machineId[7].ToString() + machineId[11].ToString() + machineId[15].ToString();
 
             string requestParamCiphertext = DesUtil.Encrypt(requestParamJsonString, requestUrl.Replace("c=", "|").Split('|')[1].Split('&')[0] + aeskey);
             string requestKey = requestUrl.Replace("c=", "|").Split('|')[1].Split('&')[0] + aeskey;
@@ -220,7 +219,7 @@ namespace soldavik.Api
             return null;
         }
 
-        public static async Task<JObject> requestSWyc(string requestUrl, string cmd, JObject param, string key)
+        public static async Task<JObject> requestCopywriting(string requestUrl, string cmd, JObject param, string key)
         {
             JObject requestParamPlaintext = Param.requestParam(cmd, param);
             var client = new HttpClient();

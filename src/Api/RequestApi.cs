@@ -126,17 +126,17 @@ namespace soldavik.Api
         //文案提取：短视频链接去水印（返回 code 与 DES 加密的 data）
         public static Task<JObject> RemoveWatermark(JObject param)
         {
-            return Request.requestSWyc(DataUrl("3001"), "RemoveWatermark", param, "3001");
+            return Request.requestCopywriting(DataUrl("3001"), "RemoveWatermark", param, "3001");
         }
         //文案提取：提交视频识别
         public static Task<JObject> VideoParse(JObject param)
         {
-            return Request.requestSWyc(DataUrl("3002"), "VideoParse", param, "3002");
+            return Request.requestCopywriting(DataUrl("3002"), "VideoParse", param, "3002");
         }
         //文案提取：识别结果
         public static Task<JObject> GetTransResult(JObject param)
         {
-            return Request.requestSWyc(DataUrl("3003"), "GetTransResult", param, "3003");
+            return Request.requestCopywriting(DataUrl("3003"), "GetTransResult", param, "3003");
         }
         //视频去水印链接
         public static Task<JObject> videoParse(JObject param)

@@ -29,7 +29,7 @@ namespace soldavik.Utils
             try
             {
                 string t = APP.TimeStamp;
-                string requestUrl = BizBaseApi + "c=" + "10008" + "&v=10.0&a=winpyy&t=" + t;
+                string requestUrl = BizBaseApi + "c=" + "10008" + "&v=10.0&a=" + APP.AppId + "&t=" + t;
 
                 JObject requestParamPlaintext = NewParam.requestParam("VisitorLogin", new JObject(), "0");
                 string requestParamJsonString = JsonConvert.SerializeObject(requestParamPlaintext);
@@ -264,7 +264,7 @@ namespace soldavik.Utils
                 param = (JObject)param.DeepClone();
                 param["guestid"] = guestid;
                 string t = Convert.ToInt64((DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds).ToString();
-                string requestUrl = BizBaseApi + "c=" + "10009" + "&v=10.0&a=winpyy&t=" + t;
+                string requestUrl = BizBaseApi + "c=" + "10009" + "&v=10.0&a=" + APP.AppId + "&t=" + t;
                 JObject request = NewParam.requestParam("VisitorLoginBind", param, "0");
                 request["base"]["sid"] = UserInfo.GetSettingString("sid");
                 string encrypted = AES256Util.EncryptWithAES("10009", APP.AppId, t, request.ToString(Formatting.None));
@@ -330,7 +330,7 @@ namespace soldavik.Utils
             try
             {
                 string t = APP.TimeStamp;
-                string requestUrl = "https://biz.voiceapp.example/biz/rights/c=10006&v=" + APP.NewVersion + "&a=winpyy&t=" + t;
+                string requestUrl = "https://biz.voiceapp.example/biz/rights/c=10006&v=" + APP.NewVersion + "&a=" + APP.AppId + "&t=" + t;
                 JObject requestParamPlaintext = NewParam.requestParam("GetUserRight", new JObject(), "0");
                 string requestParamJsonString = JsonConvert.SerializeObject(requestParamPlaintext);
                 string requestParamCiphertext = AES256Util.EncryptWithAES("10006", APP.AppId, t, requestParamJsonString);
