@@ -29,14 +29,14 @@ namespace soldavik.UserComponent {
 
         private void Copywriting_Loaded(object sender, RoutedEventArgs e) {
             this.ClearText();
-            string text = UserInfo.GetSettingString("userid");
-            string text2 = UserInfo.GetSettingString("vipstatus");
-            if (text == "" || text == null) {
+            string userId = UserInfo.GetSettingString("userid");
+            string vipStatus = UserInfo.GetSettingString("vipstatus");
+            if (userId == "" || userId == null) {
                 this.PaintNumText.Visibility = Visibility.Collapsed;
                 this.PaintNumText2.Visibility = Visibility.Collapsed;
                 this.PaintNumText3.Visibility = Visibility.Collapsed;
                 this.PaintNumText4.Visibility = Visibility.Visible;
-            } else if (text2 != "1") {
+            } else if (vipStatus != "1") {
                 this.PaintNumText.Visibility = Visibility.Collapsed;
                 this.PaintNumText2.Visibility = Visibility.Collapsed;
                 this.PaintNumText3.Visibility = Visibility.Visible;
@@ -47,22 +47,22 @@ namespace soldavik.UserComponent {
                 this.PaintNumText3.Visibility = Visibility.Collapsed;
                 this.PaintNumText4.Visibility = Visibility.Collapsed;
                 string time_now = System.DateTime.Now.ToString("d");
-                string text3 = UserInfo.GetSettingString("extractCount");
-                if (text3 == null || text3 == "") {
+                string extractCount = UserInfo.GetSettingString("extractCount");
+                if (extractCount == null || extractCount == "") {
                     return;
                 }
-                string[] array = text3.Split('|');
-                if (array[0] == time_now && array[2] == UserInfo.GetSettingString("userid").ToString()) {
-                    this.PaintNumText.Text = "今天剩余提取次数：" + (20 - Convert.ToInt32(array[1])).ToString() + "次";
+                string[] extractCountParts = extractCount.Split('|');
+                if (extractCountParts[0] == time_now && extractCountParts[2] == UserInfo.GetSettingString("userid")) {
+                    this.PaintNumText.Text = "今天剩余提取次数：" + (20 - Convert.ToInt32(extractCountParts[1])).ToString() + "次";
                 }
             }
         }
 
         private void ClearText() {
-            this.improtCopywritingOfLink_text.Text = string.Empty;
-            this.improtCopywritingOfMedio_text.Text = string.Empty;
-            this.improtCopywritingOfText_text.Text = string.Empty;
-            this.improtCopywritingOfLink_import.Text = string.Empty;
+            this.importCopywritingOfLink_text.Text = string.Empty;
+            this.importCopywritingOfMedia_text.Text = string.Empty;
+            this.importCopywritingOfText_text.Text = string.Empty;
+            this.importCopywritingOfLink_import.Text = string.Empty;
         }
 
         private static string GetParseFailureMessage(JObject response) {
@@ -86,8 +86,8 @@ namespace soldavik.UserComponent {
             return "未知原因，请确认视频不超过15分钟，且链接可正常访问。";
         }
 
-        private async void ImprotCopywritingForLink(object sender, RoutedEventArgs e) {
-            if (string.IsNullOrWhiteSpace(this.improtCopywritingOfLink_import.Text)) {
+        private async void ImportCopywritingForLink(object sender, RoutedEventArgs e) {
+            if (string.IsNullOrWhiteSpace(this.importCopywritingOfLink_import.Text)) {
                 MessageBox.Show("请输入链接");
             } else {
                 if (!CheckLoginAndVip()) {
@@ -95,10 +95,10 @@ namespace soldavik.UserComponent {
                 }
                 /* 今天使用的次数 */
                 string time_now = System.DateTime.Now.ToString("d");
-                string text2 = UserInfo.GetSettingString("extractCount");
-                if (text2 != null && text2 != "") {
-                    string[] arraySS = text2.Split('|');
-                    if (arraySS[0] == time_now && Convert.ToInt32(arraySS[1]) >= 20 && arraySS[2] == UserInfo.GetSettingString("userid")) {
+                string extractCount = UserInfo.GetSettingString("extractCount");
+                if (extractCount != null && extractCount != "") {
+                    string[] extractCountParts = extractCount.Split('|');
+                    if (extractCountParts[0] == time_now && Convert.ToInt32(extractCountParts[1]) >= 20 && extractCountParts[2] == UserInfo.GetSettingString("userid")) {
                         MessageBox.Show("今日次数已用完！");
                         return;
                     }
@@ -106,7 +106,7 @@ namespace soldavik.UserComponent {
 
                 this.ChangeLoadingStatus_Copywriting("1", "1");
                 JObject param = new JObject();
-                param.Add("link", this.improtCopywritingOfLink_import.Text);
+                param.Add("link", this.importCopywritingOfLink_import.Text);
                 JObject apires = await RequestApi.RemoveWatermark(param);
                 
                 if (apires != null && (string)apires["code"] == "200") {
@@ -147,19 +147,19 @@ namespace soldavik.UserComponent {
         }
 
         private void UseCopywritingForLink(object sender, RoutedEventArgs e) {
-            this.UseCopywriting(this.improtCopywritingOfLink_text.Text);
+            this.UseCopywriting(this.importCopywritingOfLink_text.Text);
         }
 
-        private async void ChooseImprotCopywritingOfMedio(object sender, MouseButtonEventArgs e) {
+        private async void ChooseImportCopywritingOfMedia(object sender, MouseButtonEventArgs e) {
             if (!CheckLoginAndVip()) {
                 return;
             }
             /* 今天使用的次数 */
             string time_now = System.DateTime.Now.ToString("d");
-            string text2 = UserInfo.GetSettingString("extractCount");
-            if (text2 != null && text2 != "") {
-                string[] arraySS = text2.Split('|');
-                if (arraySS[0] == time_now && Convert.ToInt32(arraySS[1]) >= 20 && arraySS[2] == UserInfo.GetSettingString("userid")) {
+            string extractCount = UserInfo.GetSettingString("extractCount");
+            if (extractCount != null && extractCount != "") {
+                string[] extractCountParts = extractCount.Split('|');
+                if (extractCountParts[0] == time_now && Convert.ToInt32(extractCountParts[1]) >= 20 && extractCountParts[2] == UserInfo.GetSettingString("userid")) {
                     MessageBox.Show("今日次数已用完！", "");
                     return;
                 }
@@ -232,11 +232,11 @@ namespace soldavik.UserComponent {
             }
         }
 
-        private void UseCopywritingForMedio(object sender, RoutedEventArgs e) {
-            this.UseCopywriting(this.improtCopywritingOfMedio_text.Text);
+        private void UseCopywritingForMedia(object sender, RoutedEventArgs e) {
+            this.UseCopywriting(this.importCopywritingOfMedia_text.Text);
         }
 
-        private async void ChooseImprotCopywritingOfText(object sender, MouseButtonEventArgs e) {
+        private async void ChooseImportCopywritingOfText(object sender, MouseButtonEventArgs e) {
             if (!CheckLoginAndVip()) {
                 return;
             }
@@ -270,69 +270,69 @@ namespace soldavik.UserComponent {
                 
                 this.ChangeLoadingStatus_Copywriting("3", "0");
                 this.ChangeResultShowStatus_Copywriting("3", "1");
-                this.improtCopywritingOfText_text.Text = string.Join(Environment.NewLine, new string[] { fileContent });
+                this.importCopywritingOfText_text.Text = string.Join(Environment.NewLine, new string[] { fileContent });
             }
         }
 
         private void UseCopywritingForText(object sender, RoutedEventArgs e) {
-            this.UseCopywriting(this.improtCopywritingOfText_text.Text);
+            this.UseCopywriting(this.importCopywritingOfText_text.Text);
         }
 
         private void ChangeLoadingStatus_Copywriting(string type, string status) {
             if (type == "1") {
                 if (status == "1") {
-                    this.improtCopywritingOfLink.IsEnabled = false;
-                    this.improtCopywritingOfLink_loading.Visibility = Visibility.Visible;
+                    this.importCopywritingOfLink.IsEnabled = false;
+                    this.importCopywritingOfLink_loading.Visibility = Visibility.Visible;
                 }
                 if (status == "0") {
-                    this.improtCopywritingOfLink.IsEnabled = true;
-                    this.improtCopywritingOfLink_loading.Visibility = Visibility.Collapsed;
+                    this.importCopywritingOfLink.IsEnabled = true;
+                    this.importCopywritingOfLink_loading.Visibility = Visibility.Collapsed;
                 }
             }
             if (type == "2") {
                 if (status == "1") {
-                    this.improtCopywritingOfMedio.IsEnabled = false;
-                    this.improtCopywritingOfMedio_loading.Visibility = Visibility.Visible;
+                    this.importCopywritingOfMedia.IsEnabled = false;
+                    this.importCopywritingOfMedia_loading.Visibility = Visibility.Visible;
                 }
                 if (status == "0") {
-                    this.improtCopywritingOfMedio.IsEnabled = true;
-                    this.improtCopywritingOfMedio_loading.Visibility = Visibility.Collapsed;
+                    this.importCopywritingOfMedia.IsEnabled = true;
+                    this.importCopywritingOfMedia_loading.Visibility = Visibility.Collapsed;
                 }
             }
             if (type == "3") {
                 if (status == "1") {
-                    this.improtCopywritingOfText.IsEnabled = false;
-                    this.improtCopywritingOfText_loading.Visibility = Visibility.Visible;
+                    this.importCopywritingOfText.IsEnabled = false;
+                    this.importCopywritingOfText_loading.Visibility = Visibility.Visible;
                 }
                 if (status == "0") {
-                    this.improtCopywritingOfText.IsEnabled = true;
-                    this.improtCopywritingOfText_loading.Visibility = Visibility.Collapsed;
+                    this.importCopywritingOfText.IsEnabled = true;
+                    this.importCopywritingOfText_loading.Visibility = Visibility.Collapsed;
                 }
             }
         }
         private void ChangeResultShowStatus_Copywriting(string type, string status) {
             if (type == "1") {
                 if (status == "1") {
-                    this.improtCopywritingOfLink_result.Visibility = Visibility.Visible;
+                    this.importCopywritingOfLink_result.Visibility = Visibility.Visible;
                 }
                 if (status == "0") {
-                    this.improtCopywritingOfLink_result.Visibility = Visibility.Collapsed;
+                    this.importCopywritingOfLink_result.Visibility = Visibility.Collapsed;
                 }
             }
             if (type == "2") {
                 if (status == "1") {
-                    this.improtCopywritingOfMedio_result.Visibility = Visibility.Visible;
+                    this.importCopywritingOfMedia_result.Visibility = Visibility.Visible;
                 }
                 if (status == "0") {
-                    this.improtCopywritingOfMedio_result.Visibility = Visibility.Collapsed;
+                    this.importCopywritingOfMedia_result.Visibility = Visibility.Collapsed;
                 }
             }
             if (type == "3") {
                 if (status == "1") {
-                    this.improtCopywritingOfText_result.Visibility = Visibility.Visible;
+                    this.importCopywritingOfText_result.Visibility = Visibility.Visible;
                 }
                 if (status == "0") {
-                    this.improtCopywritingOfText_result.Visibility = Visibility.Collapsed;
+                    this.importCopywritingOfText_result.Visibility = Visibility.Collapsed;
                 }
             }
         }
@@ -348,7 +348,7 @@ namespace soldavik.UserComponent {
 
             TencentCloud.Common.Profile.ClientProfile clientProfile = new TencentCloud.Common.Profile.ClientProfile();
             TencentCloud.Common.Profile.HttpProfile httpProfile = new TencentCloud.Common.Profile.HttpProfile();
-            httpProfile.Endpoint = ("asr.tencentcloudapi.com");
+            httpProfile.Endpoint = "asr.tencentcloudapi.com";
             clientProfile.HttpProfile = httpProfile;
             TencentCloud.Asr.V20190614.AsrClient asrClient = new TencentCloud.Asr.V20190614.AsrClient(cred, "", clientProfile);
             TencentCloud.Asr.V20190614.Models.CreateRecTaskRequest req = new TencentCloud.Asr.V20190614.Models.CreateRecTaskRequest();
@@ -359,20 +359,15 @@ namespace soldavik.UserComponent {
             req.SpeakerNumber = 0;
             req.ResTextFormat = 0;
             req.SourceType = 0;
-            req.Url = url.ToString();
+            req.Url = url;
 
             TencentCloud.Asr.V20190614.Models.CreateRecTaskResponse resp = asrClient.CreateRecTaskSync(req);
-            JObject aaa = (JObject)JsonConvert.DeserializeObject(TencentCloud.Common.AbstractModel.ToJsonString(resp));
+            JObject response = (JObject)JsonConvert.DeserializeObject(TencentCloud.Common.AbstractModel.ToJsonString(resp));
 
-            string bbb = aaa["Data"]["TaskId"].ToString();
-            return bbb;
+            return response["Data"]["TaskId"].ToString();
         }
 
         public async void DescribeTaskStatus(string taskId, string type) {
-            TencentCloud.Common.Credential cred = new TencentCloud.Common.Credential {
-                SecretId = APP.TxRecordID,
-                SecretKey = APP.TxRecordKey
-            };
             DispatcherTimer timer = new DispatcherTimer();
             timer.Interval = TimeSpan.FromMilliseconds(1000);
             timer.Tick += async (s, e) => {
@@ -400,33 +395,33 @@ namespace soldavik.UserComponent {
                     return;
                 }
                 string result = DesUtil.Decrypt(apires["data"].ToString(), "YOUR_DES_KEY_C");
-                JObject aaa = (JObject)JsonConvert.DeserializeObject(result);
+                JObject taskResult = (JObject)JsonConvert.DeserializeObject(result);
 
                 if (!isQuerying) return;
 
                 try {
-                    if (aaa["status"].ToString() == "2") {
-                        string text = aaa["result"].ToString();
+                    if (taskResult["status"].ToString() == "2") {
+                        string text = taskResult["result"].ToString();
                         text = System.Text.RegularExpressions.Regex.Replace(text, @"\[[^\]]+\]", "");
 
                         string time_now = System.DateTime.Now.ToString("d");
-                        string text2 = UserInfo.GetSettingString("extractCount");
-                        if (text2 == null || text2 == "") {
-                            UserInfo.UpdateSettingString("extractCount", System.DateTime.Now.ToString("d") + "|1|" + UserInfo.GetSettingString("userid").ToString());
+                        string extractCount = UserInfo.GetSettingString("extractCount");
+                        if (extractCount == null || extractCount == "") {
+                            UserInfo.UpdateSettingString("extractCount", System.DateTime.Now.ToString("d") + "|1|" + UserInfo.GetSettingString("userid"));
                             PaintNumText.Text = "今天剩余提取次数：19次";
                         } else {
-                            string[] arraySS = text2.Split('|');
-                            if (arraySS[0] != time_now) {
-                                UserInfo.UpdateSettingString("extractCount", System.DateTime.Now.ToString("d") + "|1|" + UserInfo.GetSettingString("userid").ToString());
+                            string[] extractCountParts = extractCount.Split('|');
+                            if (extractCountParts[0] != time_now) {
+                                UserInfo.UpdateSettingString("extractCount", System.DateTime.Now.ToString("d") + "|1|" + UserInfo.GetSettingString("userid"));
                                 PaintNumText.Text = "今天剩余提取次数：19次";
-                            } else if (arraySS[0] == time_now) {
-                                if (UserInfo.GetSettingString("userid").ToString() != arraySS[2]) {
-                                    UserInfo.UpdateSettingString("extractCount", System.DateTime.Now.ToString("d") + "|1|" + UserInfo.GetSettingString("userid").ToString());
+                            } else if (extractCountParts[0] == time_now) {
+                                if (UserInfo.GetSettingString("userid") != extractCountParts[2]) {
+                                    UserInfo.UpdateSettingString("extractCount", System.DateTime.Now.ToString("d") + "|1|" + UserInfo.GetSettingString("userid"));
                                     PaintNumText.Text = "今天剩余提取次数：19次";
                                 } else {
-                                    string text22 = (Convert.ToInt32(UserInfo.GetSettingString("extractCount").Split('|')[1]) + 1).ToString();
-                                    UserInfo.UpdateSettingString("extractCount", System.DateTime.Now.ToString("d") + "|" + text22 + "|" + UserInfo.GetSettingString("userid").ToString());
-                                    PaintNumText.Text = "今天剩余提取次数：" + (20 - Convert.ToInt32(text22)).ToString() + "次";
+                                    string newCount = (Convert.ToInt32(UserInfo.GetSettingString("extractCount").Split('|')[1]) + 1).ToString();
+                                    UserInfo.UpdateSettingString("extractCount", System.DateTime.Now.ToString("d") + "|" + newCount + "|" + UserInfo.GetSettingString("userid"));
+                                    PaintNumText.Text = "今天剩余提取次数：" + (20 - Convert.ToInt32(newCount)).ToString() + "次";
                                 }
                             }
                         }
@@ -435,25 +430,25 @@ namespace soldavik.UserComponent {
                         if ("1" == type) {
                             this.ChangeLoadingStatus_Copywriting("1", "0");
                             this.ChangeResultShowStatus_Copywriting("1", "1");
-                            this.improtCopywritingOfLink_text.Text = text;
+                            this.importCopywritingOfLink_text.Text = text;
                         }
                         if ("2" == type) {
                             this.ChangeLoadingStatus_Copywriting("2", "0");
                             this.ChangeResultShowStatus_Copywriting("2", "1");
-                            this.improtCopywritingOfMedio_text.Text = text;
+                            this.importCopywritingOfMedia_text.Text = text;
                         }
                         if ("3" == type) {
                             this.ChangeLoadingStatus_Copywriting("3", "0");
                             this.ChangeResultShowStatus_Copywriting("3", "1");
-                            this.improtCopywritingOfText_text.Text = text;
+                            this.importCopywritingOfText_text.Text = text;
                         }
                         timer.Stop();
-                    } else if (aaa["status"].ToString() == "3") {
+                    } else if (taskResult["status"].ToString() == "3") {
                         /* 返回遇到问题 */
                         timer.Stop();
                         isQuerying = false;
 
-                        MessageBox.Show(GetParseFailureMessage(aaa), "");
+                        MessageBox.Show(GetParseFailureMessage(taskResult), "");
                         if ("1" == type) {
                             this.ChangeLoadingStatus_Copywriting("1", "0");
                         }
@@ -472,33 +467,33 @@ namespace soldavik.UserComponent {
 
             timer.Start();
         }
-        private void improtCopywritingOfLink_copy(object sender, RoutedEventArgs e) {
+        private void importCopywritingOfLink_copy(object sender, RoutedEventArgs e) {
             // Check if the TextBox is empty or contains only whitespace characters
-            if (string.IsNullOrEmpty(this.improtCopywritingOfLink_text.Text.Trim())) {
+            if (string.IsNullOrEmpty(this.importCopywritingOfLink_text.Text.Trim())) {
                 MessageBox.Show("内容为空");
             } else {
                 // Runs on the UI thread
-                Clipboard.SetDataObject(this.improtCopywritingOfLink_text.Text);
+                Clipboard.SetDataObject(this.importCopywritingOfLink_text.Text);
                 MessageBox.Show("复制成功");
             }
         }
-        private void improtCopywritingOfMedio_copy(object sender, RoutedEventArgs e) {
+        private void importCopywritingOfMedia_copy(object sender, RoutedEventArgs e) {
             // Check if the TextBox is empty or contains only whitespace characters
-            if (string.IsNullOrEmpty(this.improtCopywritingOfMedio_text.Text.Trim())) {
+            if (string.IsNullOrEmpty(this.importCopywritingOfMedia_text.Text.Trim())) {
                 MessageBox.Show("内容为空");
             } else {
                 // Runs on the UI thread
-                Clipboard.SetDataObject(this.improtCopywritingOfMedio_text.Text);
+                Clipboard.SetDataObject(this.importCopywritingOfMedia_text.Text);
                 MessageBox.Show("复制成功");
             }
         }
-        private void improtCopywritingOfText_copy(object sender, RoutedEventArgs e) {
+        private void importCopywritingOfText_copy(object sender, RoutedEventArgs e) {
             // Check if the TextBox is empty or contains only whitespace characters
-            if (string.IsNullOrEmpty(this.improtCopywritingOfText_text.Text.Trim())) {
+            if (string.IsNullOrEmpty(this.importCopywritingOfText_text.Text.Trim())) {
                 MessageBox.Show("内容为空");
             } else {
                 // Runs on the UI thread
-                Clipboard.SetDataObject(this.improtCopywritingOfText_text.Text);
+                Clipboard.SetDataObject(this.importCopywritingOfText_text.Text);
                 MessageBox.Show("复制成功");
             }
         }
@@ -534,17 +529,17 @@ namespace soldavik.UserComponent {
         }
 
         private void TabControl_SelectionChanged(object sender, SelectionChangedEventArgs e) {
-            string text = UserInfo.GetSettingString("userid");
+            string userId = UserInfo.GetSettingString("userid");
 
 
 
             TabItem tabItem = this.control.SelectedItem as TabItem;
-            string text2 = tabItem.Header.ToString();
+            string header = tabItem.Header.ToString();
             // 切换tip显示
-            if (text2 == "短视频链接") {
+            if (header == "短视频链接") {
                 this.tip1.Visibility = Visibility.Visible;
                 this.tip2.Visibility = Visibility.Collapsed;
-                if (text == "" || text == null) {
+                if (userId == "" || userId == null) {
                     this.PaintNumText.Visibility = Visibility.Collapsed;
                     this.PaintNumText2.Visibility = Visibility.Collapsed;
                     this.PaintNumText3.Visibility = Visibility.Collapsed;
@@ -562,10 +557,10 @@ namespace soldavik.UserComponent {
                     this.PaintNumText4.Visibility = Visibility.Collapsed;
                 }
 
-            } else if (text2 == "本地音视频") {
+            } else if (header == "本地音视频") {
                 this.tip1.Visibility = Visibility.Collapsed;
                 this.tip2.Visibility = Visibility.Visible;
-                if (text == "" || text == null) {
+                if (userId == "" || userId == null) {
                     this.PaintNumText.Visibility = Visibility.Collapsed;
                     this.PaintNumText2.Visibility = Visibility.Collapsed;
                     this.PaintNumText3.Visibility = Visibility.Collapsed;
@@ -586,7 +581,7 @@ namespace soldavik.UserComponent {
             } else {
                 this.tip1.Visibility = Visibility.Collapsed;
                 this.tip2.Visibility = Visibility.Collapsed;
-                if (text == "" || text == null) {
+                if (userId == "" || userId == null) {
                     this.PaintNumText.Visibility = Visibility.Collapsed;
                     this.PaintNumText2.Visibility = Visibility.Collapsed;
                     this.PaintNumText3.Visibility = Visibility.Collapsed;
@@ -610,9 +605,9 @@ namespace soldavik.UserComponent {
 
 
         public void ChangeStatus() {
-            string text = UserInfo.GetSettingString("userid");
-            string text2 = UserInfo.GetSettingString("vipstatus");
-            if (text == "" || text == null) {
+            string userId = UserInfo.GetSettingString("userid");
+            string vipStatus = UserInfo.GetSettingString("vipstatus");
+            if (userId == "" || userId == null) {
                 this.PaintNumText.Visibility = Visibility.Collapsed;
                 this.PaintNumText2.Visibility = Visibility.Collapsed;
                 this.PaintNumText3.Visibility = Visibility.Collapsed;
@@ -628,13 +623,13 @@ namespace soldavik.UserComponent {
                 this.PaintNumText3.Visibility = Visibility.Collapsed;
                 this.PaintNumText4.Visibility = Visibility.Collapsed;
                 string time_now = System.DateTime.Now.ToString("d");
-                string text2_2 = UserInfo.GetSettingString("extractCount");
-                if (text2_2 == null || text2_2 == "") {
+                string extractCount = UserInfo.GetSettingString("extractCount");
+                if (extractCount == null || extractCount == "") {
                     return;
                 }
-                string[] arraySS = text2_2.Split('|');
-                if (arraySS[0] == time_now && arraySS[2] == UserInfo.GetSettingString("userid").ToString()) {
-                    this.PaintNumText.Text = "今天剩余提取次数：" + (20 - Convert.ToInt32(arraySS[1])).ToString() + "次";
+                string[] extractCountParts = extractCount.Split('|');
+                if (extractCountParts[0] == time_now && extractCountParts[2] == UserInfo.GetSettingString("userid")) {
+                    this.PaintNumText.Text = "今天剩余提取次数：" + (20 - Convert.ToInt32(extractCountParts[1])).ToString() + "次";
                 }
             }
         }

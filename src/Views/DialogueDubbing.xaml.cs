@@ -117,7 +117,7 @@ namespace soldavik.Views
         public async void InitData()
         {
 
-            taskId = await SplitText_();
+            taskId = await GetSplitTaskId();
 
             dialogueAnchors.Clear();//清空对话列表
             dialogueAnchorList.ItemsSource = dialogueAnchors;
@@ -319,7 +319,7 @@ namespace soldavik.Views
 
         }
 
-        private async Task<string> SplitText_()
+        private async Task<string> GetSplitTaskId()
         {
 
            
@@ -411,7 +411,7 @@ namespace soldavik.Views
                 dialogueAnchorEdit.Text = text.Text;
             }
 
-            bool isSynthSuccess = await Synth01();
+            bool isSynthSuccess = await SynthDialogue();
             _mainWindow.CloseLoadingSynth();
 
             if (!isSynthSuccess)
@@ -483,13 +483,13 @@ namespace soldavik.Views
 
             ChangePlayStatus("0");
 
-            string taskId = await SplitText_();
+            string taskId = await GetSplitTaskId();
 
             for (int i = 0; i < dialogueAnchors.Count; i++)
             {
 
-                bool aa = await Synth_out($"{i}", $"{dialogueAnchors.Count}", taskId, dialogueAnchors[i]);
-                if (!aa)
+                bool isFrameSynthSuccess = await SynthDialogueFrame($"{i}", $"{dialogueAnchors.Count}", taskId, dialogueAnchors[i]);
+                if (!isFrameSynthSuccess)
                 {
                     ChangePlayStatus("-1");
                     return;
@@ -589,7 +589,7 @@ namespace soldavik.Views
 
         }
 
-        private async Task<bool> Synth01()
+        private async Task<bool> SynthDialogue()
         {
             //使用主播
             AnchorModel model = anchorModel;
@@ -751,7 +751,7 @@ namespace soldavik.Views
             return true;
         }
 
-        private async Task<bool> Synth_out(string currentFrame, string totalFrame, string taskId, DialogueAnchor dialogueAnchor)
+        private async Task<bool> SynthDialogueFrame(string currentFrame, string totalFrame, string taskId, DialogueAnchor dialogueAnchor)
         {
             //使用主播
 
@@ -973,14 +973,14 @@ namespace soldavik.Views
 
             _mainWindow.ShowLoadingSynth();
 
-            string taskId = await SplitText_();
+            string taskId = await GetSplitTaskId();
             //合成所有的对话
             string totalText = "";
             for (int i = 0; i < dialogueAnchors.Count; i++)
             {
                 totalText = totalText + dialogueAnchors[i].text + ",";
-                bool aa = await Synth_out($"{i}", $"{dialogueAnchors.Count}", taskId, dialogueAnchors[i]);
-                if (!aa)
+                bool isFrameSynthSuccess = await SynthDialogueFrame($"{i}", $"{dialogueAnchors.Count}", taskId, dialogueAnchors[i]);
+                if (!isFrameSynthSuccess)
                 {
                     _mainWindow.CloseLoadingSynth();
                     return;
