@@ -137,7 +137,7 @@ namespace soldavik.Common
         public RelayCommandBase CollectionAnchorDatasCommand { get; set; }
         public AnchorViewModel()
         {
-            initAnchoDatas();
+            initAnchorDatas();
             AnchorDatasCommand = new RelayCommandBase();
             AnchorDatasCommand.DoCanExcute = o => true;
             AnchorDatasCommand.DoExcute = new Action<object>(Anchor);
@@ -150,21 +150,21 @@ namespace soldavik.Common
             CollectionAnchorDatasCommand.DoCanExcute = o => true;
             CollectionAnchorDatasCommand.DoExcute = new Action<object>(CollectionAnchor);
         }
-        private async void initAnchoDatas()
+        private async void initAnchorDatas()
         {
             try
             {
-                await initAnchoDatasCore(); //获取主播标签列表
+                await initAnchorDatasCore(); //获取主播标签列表
             }
             catch (Exception ex)
             {
                 Log.log("（主播）数据加载失败：" + ex.Message + Environment.NewLine + ex.StackTrace);
             }
         }
-        private async Task initAnchoDatasCore()
+        private async Task initAnchorDatasCore()
         {
-            // 优先尝试使用资源系统接口（initAnchoDatasNew）
-            if (await initAnchoDatasNew())
+            // 优先尝试使用资源系统接口（initAnchorDatasNew）
+            if (await initAnchorDatasNew())
             {
                 return;
             }
@@ -409,7 +409,7 @@ namespace soldavik.Common
         /// 3) 将主播组映射为 AnchorTpyeModel，并缓存到本地。
         /// 若失败则返回 false，调用方会回退到原有逻辑。
         /// </summary>
-        private async Task<bool> initAnchoDatasNew()
+        private async Task<bool> initAnchorDatasNew()
         {
             try
             {

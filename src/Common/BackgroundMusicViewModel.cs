@@ -35,40 +35,39 @@ namespace soldavik.Common
             string data1 =  UserInfo.GetSettingString("BackgroundMusicDatas1");
             if (data1 !="" && data1!=null)
             {
-                var jsonDarry1 = (JArray)JsonConvert.DeserializeObject(UserInfo.GetSettingString("BackgroundMusicDatas1"));
-                backgroundMusicDatas1 = jsonDarry1.ToObject<ObservableCollection<BackgroundMusicModel>>();
-                var jsonDarry2 = (JArray)JsonConvert.DeserializeObject(UserInfo.GetSettingString("BackgroundMusicDatas2"));
-                backgroundMusicDatas2 = jsonDarry2.ToObject<ObservableCollection<BackgroundMusicModel>>();
-                var jsonDarry3 = (JArray)JsonConvert.DeserializeObject(UserInfo.GetSettingString("BackgroundMusicDatas3"));
-                backgroundMusicDatas3 = jsonDarry3.ToObject<ObservableCollection<BackgroundMusicModel>>();
-                var jsonDarry4 = (JArray)JsonConvert.DeserializeObject(UserInfo.GetSettingString("BackgroundMusicDatas4"));
-                backgroundMusicDatas4 = jsonDarry4.ToObject<ObservableCollection<BackgroundMusicModel>>();
-                var jsonDarry5 = (JArray)JsonConvert.DeserializeObject(UserInfo.GetSettingString("BackgroundMusicDatas5"));
-                backgroundMusicDatas5 = jsonDarry5.ToObject<ObservableCollection<BackgroundMusicModel>>();
-                var jsonDarry6 = (JArray)JsonConvert.DeserializeObject(UserInfo.GetSettingString("BackgroundMusicDatas6"));
-                backgroundMusicDatas6 = jsonDarry6.ToObject<ObservableCollection<BackgroundMusicModel>>();
-                var jsonDarry7 = (JArray)JsonConvert.DeserializeObject(UserInfo.GetSettingString("BackgroundMusicDatas7"));
-                backgroundMusicDatas7 = jsonDarry7.ToObject<ObservableCollection<BackgroundMusicModel>>();
-                var jsonDarry8 = (JArray)JsonConvert.DeserializeObject(UserInfo.GetSettingString("BackgroundMusicDatas8"));
-                backgroundMusicDatas8 = jsonDarry8.ToObject<ObservableCollection<BackgroundMusicModel>>();
-                var jsonDarry9 = (JArray)JsonConvert.DeserializeObject(UserInfo.GetSettingString("BackgroundMusicDatas9"));
-                backgroundMusicDatas9 = jsonDarry9.ToObject<ObservableCollection<BackgroundMusicModel>>();
-                var jsonDarry10 = (JArray)JsonConvert.DeserializeObject(UserInfo.GetSettingString("BackgroundMusicDatas10"));
-                backgroundMusicDatas10 = jsonDarry10.ToObject<ObservableCollection<BackgroundMusicModel>>();
-                var jsonDarry11 = (JArray)JsonConvert.DeserializeObject(UserInfo.GetSettingString("BackgroundMusicDatas11"));
-                backgroundMusicDatas11 = jsonDarry11.ToObject<ObservableCollection<BackgroundMusicModel>>();
-                var jsonDarry12 = (JArray)JsonConvert.DeserializeObject(UserInfo.GetSettingString("BackgroundMusicDatas12"));
-                backgroundMusicDatas12 = jsonDarry12.ToObject<ObservableCollection<BackgroundMusicModel>>();
+                var jsonArray1 = (JArray)JsonConvert.DeserializeObject(UserInfo.GetSettingString("BackgroundMusicDatas1"));
+                backgroundMusicDatas1 = jsonArray1.ToObject<ObservableCollection<BackgroundMusicModel>>();
+                var jsonArray2 = (JArray)JsonConvert.DeserializeObject(UserInfo.GetSettingString("BackgroundMusicDatas2"));
+                backgroundMusicDatas2 = jsonArray2.ToObject<ObservableCollection<BackgroundMusicModel>>();
+                var jsonArray3 = (JArray)JsonConvert.DeserializeObject(UserInfo.GetSettingString("BackgroundMusicDatas3"));
+                backgroundMusicDatas3 = jsonArray3.ToObject<ObservableCollection<BackgroundMusicModel>>();
+                var jsonArray4 = (JArray)JsonConvert.DeserializeObject(UserInfo.GetSettingString("BackgroundMusicDatas4"));
+                backgroundMusicDatas4 = jsonArray4.ToObject<ObservableCollection<BackgroundMusicModel>>();
+                var jsonArray5 = (JArray)JsonConvert.DeserializeObject(UserInfo.GetSettingString("BackgroundMusicDatas5"));
+                backgroundMusicDatas5 = jsonArray5.ToObject<ObservableCollection<BackgroundMusicModel>>();
+                var jsonArray6 = (JArray)JsonConvert.DeserializeObject(UserInfo.GetSettingString("BackgroundMusicDatas6"));
+                backgroundMusicDatas6 = jsonArray6.ToObject<ObservableCollection<BackgroundMusicModel>>();
+                var jsonArray7 = (JArray)JsonConvert.DeserializeObject(UserInfo.GetSettingString("BackgroundMusicDatas7"));
+                backgroundMusicDatas7 = jsonArray7.ToObject<ObservableCollection<BackgroundMusicModel>>();
+                var jsonArray8 = (JArray)JsonConvert.DeserializeObject(UserInfo.GetSettingString("BackgroundMusicDatas8"));
+                backgroundMusicDatas8 = jsonArray8.ToObject<ObservableCollection<BackgroundMusicModel>>();
+                var jsonArray9 = (JArray)JsonConvert.DeserializeObject(UserInfo.GetSettingString("BackgroundMusicDatas9"));
+                backgroundMusicDatas9 = jsonArray9.ToObject<ObservableCollection<BackgroundMusicModel>>();
+                var jsonArray10 = (JArray)JsonConvert.DeserializeObject(UserInfo.GetSettingString("BackgroundMusicDatas10"));
+                backgroundMusicDatas10 = jsonArray10.ToObject<ObservableCollection<BackgroundMusicModel>>();
+                var jsonArray11 = (JArray)JsonConvert.DeserializeObject(UserInfo.GetSettingString("BackgroundMusicDatas11"));
+                backgroundMusicDatas11 = jsonArray11.ToObject<ObservableCollection<BackgroundMusicModel>>();
+                var jsonArray12 = (JArray)JsonConvert.DeserializeObject(UserInfo.GetSettingString("BackgroundMusicDatas12"));
+                backgroundMusicDatas12 = jsonArray12.ToObject<ObservableCollection<BackgroundMusicModel>>();
             }
             else
             {
-                JObject ret = await RequestApi.queryOnlineMusicList(null);
-                JObject BgmDatas = ret;
+                JObject BgmDatas = await RequestApi.queryOnlineMusicList(null);
                 if (BgmDatas == null) return;
                 await Task.Run(() => { 
                     Application.Current.Dispatcher.Invoke(()=> {
                         
-                        JToken BgmItems =(JToken) BgmDatas["items"];
+                        JToken BgmItems = BgmDatas["items"];
                         //1轻松休闲
                         foreach (JObject item in (JArray)BgmItems[0]["item"])
                         {

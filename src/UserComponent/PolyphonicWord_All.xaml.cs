@@ -26,9 +26,9 @@ namespace soldavik.UserComponent
             this.Loaded += PolyphonicWord_All_Loaded;
 
             //添加SizeChanged事件处理程序
-            this.SizeChanged += MainWindow_SizeChanged;
+            this.SizeChanged += PolyphonicWord_All_SizeChanged;
         }
-        private void MainWindow_SizeChanged(object sender, SizeChangedEventArgs e)
+        private void PolyphonicWord_All_SizeChanged(object sender, SizeChangedEventArgs e)
         {
             //获取当前窗口的高度
             double windowHeight = this.ActualHeight;
@@ -62,14 +62,14 @@ namespace soldavik.UserComponent
             string pinyinWord = pinyin.title;
 
             Regex reg = new Regex(@"\[" + word.ToString() + @"=[a-z]+[1-9]]");
-            string text1 = reg.Replace(Text,word.ToString());
+            string unmarkedText = reg.Replace(Text,word.ToString());
 
-            string text2 = text1.Replace(word.ToString(), @"[" + word.ToString() + @"=" + pinyinWord + @"]");
+            string markedText = unmarkedText.Replace(word.ToString(), @"[" + word.ToString() + @"=" + pinyinWord + @"]");
 
             string vipstatus = UserInfo.GetSettingString("vipstatus");
             if (vipstatus == "1")
             {
-                if (text2.Length > 10000)
+                if (markedText.Length > 10000)
                 {
                     MessageBox.Show("多音字音标添加失败，单次合成文字已超过最大值，请删减文字后重试！");
                     return;
@@ -77,16 +77,16 @@ namespace soldavik.UserComponent
             }
             else
             {
-                if (text2.Length > 500)
+                if (markedText.Length > 500)
                 {
                     MessageBox.Show("多音字音标添加失败，单次合成文字已超过最大值，请删减文字后重试！");
                     return;
                 }
             }
 
-            Text = text2;
+            Text = markedText;
             //调用多音字界面内标记全部
-            _mainWindow.ReplaceAllPolyphonicWord(text2);
+            _mainWindow.ReplaceAllPolyphonicWord(markedText);
         }
     }
 }

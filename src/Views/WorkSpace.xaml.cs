@@ -161,9 +161,9 @@ namespace soldavik.Views
                         JArray jArray_anchorDataList = (JArray)Newtonsoft.Json.JsonConvert.DeserializeObject(anchorDataList_);
                         anchorDataList = jArray_anchorDataList.ToObject<ObservableCollection<DubbingAnchorModel>>();
                     }
-                    catch (Exception ewxception)
+                    catch (Exception exception)
                     {
-                        MessageBox.Show(ewxception.Message);
+                        MessageBox.Show(exception.Message);
                     }
                     DubbingAnchorModel selectedAnchor = anchorDataList.FirstOrDefault(anchor => anchor.id == anchorId && anchor.name == anchorName_);
                     dubbingAnchorModel = selectedAnchor;
@@ -814,7 +814,7 @@ namespace soldavik.Views
             param.Add("taskId", splitData_current.taskId);
             JObject result = await CachedSynth(param);
             // 网络请求期间文本/音色/速度 或 splitData 有变化 -> 这次请求对应的句子已过期，丢弃并交给调用方判定
-            if (audioKey != AudioKey(text.Text) || (object)splitData != (object)splitData_current)
+            if (audioKey != AudioKey(text.Text) || splitData != splitData_current)
                 return false;
             if (result == null)
             {
@@ -926,19 +926,19 @@ namespace soldavik.Views
         {
             showSvipAnchorPopup.IsOpen = false;
             if (CheckAudioDevice() == false) return;
-            string text2 = "";
-            string text1 = FilterTextUtil.filterText(text.Text);
-            if (text1.Length > 50)
+            string auditionText = "";
+            string filteredText = FilterTextUtil.filterText(text.Text);
+            if (filteredText.Length > 50)
             {
-                text2 = text1.Substring(0, 50);
+                auditionText = filteredText.Substring(0, 50);
             }
             else
             {
-                text2 = text1;
+                auditionText = filteredText;
             }
-            text.Text = text2;
+            text.Text = auditionText;
             ChangePlayStatus("0");
-            splitData = new SplitDataModel(1, 1, 1, new string[] { text2 }, new string[1], "", backgroundMusicModel == null ? "" : backgroundMusicModel.url, "");
+            splitData = new SplitDataModel(1, 1, 1, new string[] { auditionText }, new string[1], "", backgroundMusicModel == null ? "" : backgroundMusicModel.url, "");
 
             bool isSynthSuccess = await Synth(true);
             if (!isSynthSuccess)
