@@ -65,7 +65,7 @@ namespace soldavik.UserComponent
                             timer.Stop();
                         }
 
-                        thirdPartyLogin2(loginInfo["openid"].ToString(), loginInfo["unionid"].ToString());
+                        thirdPartyLogin(loginInfo["openid"].ToString(), loginInfo["unionid"].ToString());
                     });
                 }
             });
@@ -237,7 +237,7 @@ namespace soldavik.UserComponent
             }
         }
 
-        internal async void thirdPartyLogin2(string openid, string unionid)
+        internal async void thirdPartyLogin(string openid, string unionid)
         {
             if (IsGuestBinding || soldavik.Utils.UserInfo.GetSettingString("isGuest") == "1")
             {
@@ -337,11 +337,11 @@ namespace soldavik.UserComponent
             var param = new JObject
             {
                 ["authtype"] = "SMS",
-                ["authcode"] = phone + "winpyy",
+                ["authcode"] = phone + Common.APP.AppId,
                 ["authname"] = phone,
-                ["authunionid"] = phone + "winpyy",
-                ["unionid"] = phone + "winpyy",
-                ["authpassword"] = phone + "winpyy",
+                ["authunionid"] = phone + Common.APP.AppId,
+                ["unionid"] = phone + Common.APP.AppId,
+                ["authpassword"] = phone + Common.APP.AppId,
                 ["name"] = phone,
                 ["telephone"] = phone,
                 ["smscode"] = smsCode

@@ -78,13 +78,12 @@ namespace soldavik.UserComponent
             {
                 string filename = openFileDialog.FileName;
                 string file = filename.Substring(filename.LastIndexOf("\\") + 1);
-                string aa = file.Split('.')[0];
-                string bb = file.Substring(file.LastIndexOf('.') + 1);
+                string extension = file.Substring(file.LastIndexOf('.') + 1);
                 DateTime dt = DateTime.Now;
                 Uri uri = null;
                 if (!await Upload(() =>
                 {
-                    string urlpath = "web2/music/" + dt.Year.ToString() + "/" + dt.Month.ToString() + "/" + dt.Day.ToString() + "/" + APP.UserId + DateTimeOffset.Now.ToUnixTimeSeconds() + "." + bb;
+                    string urlpath = "web2/music/" + dt.Year.ToString() + "/" + dt.Month.ToString() + "/" + dt.Day.ToString() + "/" + APP.UserId + DateTimeOffset.Now.ToUnixTimeSeconds() + "." + extension;
                     uri = AliyunOssUtil.upload(urlpath, filename);
                 })) return;
 
@@ -105,13 +104,12 @@ namespace soldavik.UserComponent
             {
                 string filename = openFileDialog.FileName;
                 string file = filename.Substring(filename.LastIndexOf("\\") + 1);
-                string aa = file.Split('.')[0];
-                string bb = file.Substring(file.LastIndexOf('.') + 1);
+                string extension = file.Substring(file.LastIndexOf('.') + 1);
                 DateTime dt = DateTime.Now;
                 Uri uri = null;
                 if (!await Upload(() =>
                 {
-                    string urlpath = "web2/music/" + dt.Year.ToString() + "/" + dt.Month.ToString() + "/" + dt.Day.ToString() + "/" + APP.UserId + DateTimeOffset.Now.ToUnixTimeSeconds() + "." + bb;
+                    string urlpath = "web2/music/" + dt.Year.ToString() + "/" + dt.Month.ToString() + "/" + dt.Day.ToString() + "/" + APP.UserId + DateTimeOffset.Now.ToUnixTimeSeconds() + "." + extension;
                     uri = AliyunOssUtil.upload(urlpath, filename);
                 })) return;
 
@@ -132,13 +130,12 @@ namespace soldavik.UserComponent
             {
                 string filename = openFileDialog.FileName;
                 string file = filename.Substring(filename.LastIndexOf("\\") + 1);
-                string aa = file.Split('.')[0];
-                string bb = file.Substring(file.LastIndexOf('.') + 1);
+                string extension = file.Substring(file.LastIndexOf('.') + 1);
                 DateTime dt = DateTime.Now;
                 Uri uri = null;
                 if (!await Upload(() =>
                 {
-                    string urlpath = "web2/music/" + dt.Year.ToString() + "/" + dt.Month.ToString() + "/" + dt.Day.ToString() + "/" + APP.UserId + DateTimeOffset.Now.ToUnixTimeSeconds() + "." + bb;
+                    string urlpath = "web2/music/" + dt.Year.ToString() + "/" + dt.Month.ToString() + "/" + dt.Day.ToString() + "/" + APP.UserId + DateTimeOffset.Now.ToUnixTimeSeconds() + "." + extension;
                     uri = AliyunOssUtil.upload(urlpath, filename);
                 })) return;
 

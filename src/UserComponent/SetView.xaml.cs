@@ -7,6 +7,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using Newtonsoft.Json.Linq;
 using soldavik.Api;
+using soldavik.Common;
 using soldavik.Utils;
 using ColorDialog = System.Windows.Forms.ColorDialog;
 using DialogResult = System.Windows.Forms.DialogResult;
@@ -22,8 +23,8 @@ public partial class SetView : UserControl
     {
         InitializeComponent();
         Loaded += SetView_Loaded;
-        currentVersion.Text = "1.3.1";
-        softName.Text       = "配音鱼";
+        currentVersion.Text = APP.CurrentVersion;
+        softName.Text       = APP.AppName;
         webSite.Text        = "www.voiceover-app.example";
     }
 
@@ -162,13 +163,13 @@ public partial class SetView : UserControl
         if (grayControl != null && grayControl["status"]!.ToString() == "0")
         {
             string newVersionCode = grayControl["newversioncode"]!.ToString();
-            string currentVersion = newVersionCode.Split('|')[0];
+            string latestVersion  = newVersionCode.Split('|')[0];
             string mandatory      = newVersionCode.Split('|')[1];
-            int    newVersion     = int.Parse(currentVersion.Replace(".", ""));
-            int    localVersion   = int.Parse("1.3.1".Replace(".", ""));
+            int    newVersion     = int.Parse(latestVersion.Replace(".", ""));
+            int    localVersion   = int.Parse(APP.CurrentVersion.Replace(".", ""));
             if (localVersion < newVersion)
             {
-                _mainWindow!.ShowUpdate(currentVersion, mandatory);
+                _mainWindow!.ShowUpdate(latestVersion, mandatory);
             }
             else
             {

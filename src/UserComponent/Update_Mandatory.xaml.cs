@@ -31,13 +31,12 @@ namespace soldavik.UserComponent
 
             //更新地址
             string url = "https://downloads.example/windows/app/soldavik_update.new";
-            string urlOfCloudinary = url;
             string currentDirectory = Directory.GetCurrentDirectory();
             string downloadFileName = "soldavik_update.new";
-            string destinationPath = Path.Combine(currentDirectory, "soldavik_update.new");
+            string destinationPath = Path.Combine(currentDirectory, downloadFileName);
             wc.DownloadProgressChanged += wc_DownloadProgressChanged;
             wc.DownloadFileCompleted += wc_DownloadFileCompleted;
-            wc.DownloadFileAsync(new Uri(urlOfCloudinary), destinationPath, downloadFileName);
+            wc.DownloadFileAsync(new Uri(url), destinationPath, downloadFileName);
 
            
             wc.Dispose();

@@ -77,7 +77,7 @@ public partial class UserInfoView : System.Windows.Controls.UserControl, System.
             vipInfo.Text = "您还不是VIP会员，充值会员享特权";
             userInfoMenu5.Visibility = Visibility.Collapsed;
         }
-        currentVersion.Text = "1.3.1";
+        currentVersion.Text = APP.CurrentVersion;
         RefreshBindingState();
     }
 
@@ -128,8 +128,8 @@ public partial class UserInfoView : System.Windows.Controls.UserControl, System.
         List<RecordsOfConsumptionModle> recordsOfConsumptionList_ = new List<RecordsOfConsumptionModle>();
         foreach (JObject item in history)
         {
-            RecordsOfConsumptionModle aa = new RecordsOfConsumptionModle(item["description"]!.ToString(), item["time"]!.ToString(), item["userid"]!.ToString(), item["fee"]!.ToString(), item["tradeno"]!.ToString(), item["type"]!.ToString(), item["bill_id"]!.ToString());
-            recordsOfConsumptionList_.Add(aa);
+            RecordsOfConsumptionModle record = new RecordsOfConsumptionModle(item["description"]!.ToString(), item["time"]!.ToString(), item["userid"]!.ToString(), item["fee"]!.ToString(), item["tradeno"]!.ToString(), item["type"]!.ToString(), item["bill_id"]!.ToString());
+            recordsOfConsumptionList_.Add(record);
         }
 
         recordsOfConsumption.ItemsSource = recordsOfConsumptionList_;
@@ -213,7 +213,7 @@ public partial class UserInfoView : System.Windows.Controls.UserControl, System.
         chooseOneOfTheConsumptionRecords.Visibility = Visibility.Collapsed;
         visibilityInvoice.Visibility = Visibility.Collapsed;
         visibilityAboutUs.Visibility = Visibility.Visible;
-        currentVersion.Text = "1.3.1";
+        currentVersion.Text = APP.CurrentVersion;
     }
 
     private void CurrentVersion_OnMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
@@ -225,10 +225,10 @@ public partial class UserInfoView : System.Windows.Controls.UserControl, System.
 
         e.Handled = true;
         string debugInfo =
-            "appid: winpyy" + Environment.NewLine +
+            "appid: " + APP.AppId + Environment.NewLine +
             "df: " + APP.Df + Environment.NewLine +
             "osid: win" + Environment.NewLine +
-            "version: 1.3.1";
+            "version: " + APP.CurrentVersion;
         MessageBox.Show(debugInfo, "应用参数", MessageBoxButton.OK, MessageBoxImage.Asterisk);
     }
 
@@ -360,7 +360,7 @@ public partial class UserInfoView : System.Windows.Controls.UserControl, System.
 
         JObject companyInvoice = new JObject();
         companyInvoice.Add("header_type", "1");
-        companyInvoice.Add("appname", "配音鱼");
+        companyInvoice.Add("appname", APP.AppName);
         companyInvoice.Add("header_title", companyName.Text);
         companyInvoice.Add("tax_id", companyNumber.Text);
         companyInvoice.Add("enterprise_phone", enterprise_phone.Text);
@@ -410,7 +410,7 @@ public partial class UserInfoView : System.Windows.Controls.UserControl, System.
         personInvoice.Add("email", personEmail.Text);
         personInvoice.Add("phone", personPhoneNumber.Text);
 
-        personInvoice.Add("appname", "配音鱼");
+        personInvoice.Add("appname", APP.AppName);
         if (recordsOfConsumptionList.Count == 0)
         {
             MessageBox.Show("未消费过，无法开票！", "");

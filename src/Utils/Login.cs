@@ -42,7 +42,7 @@ namespace soldavik.Utils
                     string url = WxTokenUrl + "?appid=" + WxAppId + "&secret=" + WxAppSecret + "&code=" + Uri.EscapeDataString(code) + "&grant_type=authorization_code";
                     token = JObject.Parse(await client.GetStringAsync(url));
                 }
-                MainWindow.Instance.loginView.thirdPartyLogin2((string)token["openid"], (string)token["unionid"]);
+                MainWindow.Instance.loginView.thirdPartyLogin((string)token["openid"], (string)token["unionid"]);
             }
             catch (Exception ex)
             {
