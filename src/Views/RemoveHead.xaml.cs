@@ -52,7 +52,7 @@ namespace soldavik.Views
                 anchorHead.Source = new BitmapImage(new Uri(worksModel.anchorImgUrl));
             }
 
-            string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "tmp.mp3").ToString();
+            string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "tmp.mp3");
             await DownloadImage.DownloadFile(worksModel.url, path);
 
             audioDuration = MediaInfo.GetVideoTime(path);
@@ -108,8 +108,8 @@ namespace soldavik.Views
                 MessageBox.Show(ex.ToString());
                 return;
             }
-            bool zz = CheckAudioDevice();
-            if (!zz)
+            bool hasAudioDevice = CheckAudioDevice();
+            if (!hasAudioDevice)
             {
                 MessageBox.Show("系统暂无可用音频设备导致本次播放失败，建议检查耳机等设备是否接入、检查声卡驱动、重启客户端或重启电脑", "error");
                 return;

@@ -29,11 +29,11 @@ namespace soldavik.Views
     {
         private Collection<WorksModel> WorksList = new Collection<WorksModel>();
         public Dictionary<double, LrcModel> Lrcs = new Dictionary<double, LrcModel>();
-        public int FoucsLrcLocation { get; set; } = -1;
+        public int FocusLrcLocation { get; set; } = -1;
         DispatcherTimer dt;
-        public LrcModel foucslrc { get; set; }
-        public SolidColorBrush NoramlLrcColor = new SolidColorBrush(Colors.Black);
-        public SolidColorBrush FoucsLrcColor = new SolidColorBrush(Colors.Red);
+        public LrcModel focusLrc { get; set; }
+        public SolidColorBrush NormalLrcColor = new SolidColorBrush(Colors.Black);
+        public SolidColorBrush FocusLrcColor = new SolidColorBrush(Colors.Red);
 
         private MainWindow _mainWindow = Application.Current.Windows.Cast<Window>().
              FirstOrDefault(window => window is MainWindow) as MainWindow;
@@ -143,7 +143,7 @@ namespace soldavik.Views
                 Lrcs.Clear();
                 c_lrc_items.Children.Clear();
                 //清空歌词集合
-                foucslrc = null;
+                focusLrc = null;
 
                 try
                 {
@@ -389,21 +389,21 @@ namespace soldavik.Views
         public void LrcRoll(double nowtime)
         {
             if (Lrcs.Count == 0) return;
-            if (foucslrc == null)
+            if (focusLrc == null)
             {
-                foucslrc = Lrcs.Values.First();
-                foucslrc.c_LrcTb.Foreground = FoucsLrcColor;
+                focusLrc = Lrcs.Values.First();
+                focusLrc.c_LrcTb.Foreground = FocusLrcColor;
             }
             else
             {
                 var passedLrcs = Lrcs.Where(m => nowtime >= m.Key);
                 if (passedLrcs.Count() > 0)
                 {
-                    var c = passedLrcs.Last().Value;
+                    var passedLrc = passedLrcs.Last().Value;
 
-                    foucslrc.c_LrcTb.Foreground = NoramlLrcColor;
-                    foucslrc = c;
-                    foucslrc.c_LrcTb.Foreground = FoucsLrcColor;
+                    focusLrc.c_LrcTb.Foreground = NormalLrcColor;
+                    focusLrc = passedLrc;
+                    focusLrc.c_LrcTb.Foreground = FocusLrcColor;
                     ResetLrcviewScroll();
                 }
 
@@ -419,7 +419,6 @@ namespace soldavik.Views
                 TimeSpan ts1 = new TimeSpan(DateTime1.Ticks);
                 TimeSpan ts2 = new TimeSpan(DateTime2.Ticks);
                 TimeSpan ts3 = ts1 - ts2;
-                TimeSpan ts = ts1.Subtract(ts2).Duration();
                 dateDiff = ts3.Seconds + ts3.Milliseconds;
             }
             catch
@@ -431,7 +430,7 @@ namespace soldavik.Views
 
         public void ResetLrcviewScroll()
         {
-            GeneralTransform gt = foucslrc.c_LrcTb.TransformToVisual(c_lrc_items);
+            GeneralTransform gt = focusLrc.c_LrcTb.TransformToVisual(c_lrc_items);
             Point point = gt.Transform(new Point(0, 0));
             //溢出部分高度
             Debug.WriteLine(c_scrollviewer.VerticalOffset + "/" + point.Y);

@@ -28,22 +28,22 @@ namespace soldavik.UserComponent.ToolsComponent
 
         private string AudioUrl = "";
 
-        private int cy = 8000;
+        private int sampleRate = 8000;
 
-        private int bt = 32;
+        private int bitRate = 32;
 
-        private int sd = 0;
+        private int channelMode = 0;
 
         public Extract()
         {
             InitializeComponent();
-            cySlider.Maximum = GetSampleRates().Count - 1;
-            btSlider.Maximum = GetBitRates().Count - 1;
+            sampleRateSlider.Maximum = GetSampleRates().Count - 1;
+            bitRateSlider.Maximum = GetBitRates().Count - 1;
 
-            cySlider.Value = 2;
-            btSlider.Value = 2;
-            cyText.Text = GetSampleRates()[2].ToString() + "hz";
-            btText.Text = GetBitRates()[2].ToString() + "k";
+            sampleRateSlider.Value = 2;
+            bitRateSlider.Value = 2;
+            sampleRateText.Text = GetSampleRates()[2].ToString() + "hz";
+            bitRateText.Text = GetBitRates()[2].ToString() + "k";
             Utils.PyeTools.DeleteMusicDirectory();
         }
         #region 
@@ -81,7 +81,7 @@ namespace soldavik.UserComponent.ToolsComponent
             bool result = false;
             await Task.Run( () =>
             {
-               result= FFmpegUtil.Extract(SelectAudioUrl, newFolderPath, cy.ToString() ?? "", bt.ToString() ?? "", sd.ToString() ?? "");
+               result= FFmpegUtil.Extract(SelectAudioUrl, newFolderPath, sampleRate.ToString(), bitRate.ToString(), channelMode.ToString());
             });
 
             _mainWindow.CloseLoading();
@@ -151,7 +151,7 @@ namespace soldavik.UserComponent.ToolsComponent
 
                 await Task.Run( () =>
                 {
-                    result = FFmpegUtil.Extract(SelectAudioUrl, SavePath, cy.ToString() ?? "", bt.ToString() ?? "", sd.ToString() ?? "");
+                    result = FFmpegUtil.Extract(SelectAudioUrl, SavePath, sampleRate.ToString(), bitRate.ToString(), channelMode.ToString());
                 });
 
                 _mainWindow.CloseLoading();
@@ -219,34 +219,34 @@ namespace soldavik.UserComponent.ToolsComponent
 
         private void ClickType1(object sender, RoutedEventArgs e)
         {
-            sd = 0;
+            channelMode = 0;
         }
         private void ClickType2(object sender, RoutedEventArgs e)
         {
-            sd = 1;
+            channelMode = 1;
         }
         private void ClickType3(object sender, RoutedEventArgs e)
         {
-            sd = 2;
+            channelMode = 2;
         }
 
-        private void cyChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
+        private void sampleRateChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            int index= (int)(cySlider.Value); 
+            int index= (int)(sampleRateSlider.Value); 
             if (index<GetSampleRates().Count)
             {
-                cy = GetSampleRates()[index];
-                cyText.Text = cy.ToString() + "hz";
+                sampleRate = GetSampleRates()[index];
+                sampleRateText.Text = sampleRate.ToString() + "hz";
             }
         }
 
-        private void btChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
+        private void bitRateChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            int index = (int)(btSlider.Value);
+            int index = (int)(bitRateSlider.Value);
             if (index < GetBitRates().Count)
             {
-                bt = GetBitRates()[index];
-                btText.Text = bt.ToString() + "k";
+                bitRate = GetBitRates()[index];
+                bitRateText.Text = bitRate.ToString() + "k";
             }
         }
 

@@ -13,12 +13,12 @@ namespace soldavik.UserComponent.ToolsComponent
     {
         MainWindow _mainWindow = Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is MainWindow) as MainWindow;
         private string SelectAudioUrl = "";
-        private string ForamtType = "aac";
+        private string FormatType = "aac";
         private string AudioUrl = "";
         public Format()
         {
             InitializeComponent();
-            ForamtType = "aac";
+            FormatType = "aac";
         }
 
         private async void ClickSelect(object sender, MouseButtonEventArgs e)
@@ -58,7 +58,7 @@ namespace soldavik.UserComponent.ToolsComponent
             }
             string fileNameNoExt = System.IO.Path.GetFileNameWithoutExtension(SelectAudioUrl);
             Microsoft.Win32.SaveFileDialog saveFileDialog = new Microsoft.Win32.SaveFileDialog();
-            saveFileDialog.FileName = fileNameNoExt + "_格式转换."+ ForamtType;
+            saveFileDialog.FileName = fileNameNoExt + "_格式转换."+ FormatType;
             saveFileDialog.DefaultExt = ".mp3";
             saveFileDialog.Filter = "所有文件|*.*";
             bool? result = saveFileDialog.ShowDialog();
@@ -66,39 +66,39 @@ namespace soldavik.UserComponent.ToolsComponent
             {
                 string SavePath = saveFileDialog.FileName;
                 _mainWindow.ShowLoading("");
-                bool rs = false;
+                bool isFormatSuccess = false;
                 await Task.Run(() =>
                 {
-                    rs = FFmpegUtil.Format(SelectAudioUrl, SavePath);
+                    isFormatSuccess = FFmpegUtil.Format(SelectAudioUrl, SavePath);
                 });
                 _mainWindow.CloseLoading();
-                if (rs) { MessageBox.Show("导出完成！"); } else { MessageBox.Show("生成失败！"); }
+                if (isFormatSuccess) { MessageBox.Show("导出完成！"); } else { MessageBox.Show("生成失败！"); }
             }
         }
 
         private void ClickType1(object sender, RoutedEventArgs e)
         {
-            ForamtType = "aac";
+            FormatType = "aac";
         }
 
         private void ClickType2(object sender, RoutedEventArgs e)
         {
-            ForamtType = "mov";
+            FormatType = "mov";
         }
 
         private void ClickType3(object sender, RoutedEventArgs e)
         {
-            ForamtType = "wav";
+            FormatType = "wav";
         }
 
         private void ClickType4(object sender, RoutedEventArgs e)
         {
-            ForamtType = "flac";
+            FormatType = "flac";
         }
 
         private void ClickType5(object sender, RoutedEventArgs e)
         {
-            ForamtType = "m4a";
+            FormatType = "m4a";
         }
     }
 }

@@ -19,7 +19,7 @@ namespace soldavik.UserComponent.ToolsComponent
         MainWindow _mainWindow = Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is MainWindow) as MainWindow;
         private string SelectAudioUrl = "";
         private string AudioUrl = "";
-        private int cy = 120;
+        private int pauseMilliseconds = 120;
         public Shorten()
         {
             InitializeComponent();
@@ -53,7 +53,7 @@ namespace soldavik.UserComponent.ToolsComponent
             bool result = false;
             await Task.Run(() =>
             {
-                result = FFmpegUtil.Shorten(SelectAudioUrl, newFolderPath, cy);
+                result = FFmpegUtil.Shorten(SelectAudioUrl, newFolderPath, pauseMilliseconds);
             });
             _mainWindow.CloseLoading();
             if (result)
@@ -105,7 +105,7 @@ namespace soldavik.UserComponent.ToolsComponent
                 bool ExportResult = false;
                 await Task.Run(() =>
                 {
-                    ExportResult = FFmpegUtil.Shorten(SelectAudioUrl, SavePath, cy);
+                    ExportResult = FFmpegUtil.Shorten(SelectAudioUrl, SavePath, pauseMilliseconds);
                 });
                 _mainWindow.CloseLoading();
                 if (ExportResult) { MessageBox.Show("导出完成！"); } else { MessageBox.Show("生成失败！"); }
@@ -138,9 +138,9 @@ namespace soldavik.UserComponent.ToolsComponent
 
         private void shortChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            cy = (int)shortSlider.Value;
-            shortText.Text = cy.ToString() + "ms";
-            shortDescText.Text = "注：将时长大于" + cy.ToString() + "毫秒的停顿缩短到" + cy.ToString() + "毫秒";
+            pauseMilliseconds = (int)shortSlider.Value;
+            shortText.Text = pauseMilliseconds.ToString() + "ms";
+            shortDescText.Text = "注：将时长大于" + pauseMilliseconds.ToString() + "毫秒的停顿缩短到" + pauseMilliseconds.ToString() + "毫秒";
         }
 
         private void ClickSelect(object sender, MouseButtonEventArgs e)
