@@ -429,7 +429,7 @@ namespace soldavik
             loginView.SetGuestBindingMode(false);
         }
 
-        public async void ShowVipPopup(object sender, MouseButtonEventArgs e)//显示Vip信息
+        public void ShowVipPopup(object sender, MouseButtonEventArgs e)//显示Vip信息
         {
             if (guestBindingRequired) return;
             if (adornerLogin != null)
@@ -451,7 +451,7 @@ namespace soldavik
               
             }
         }
-        public async void ShowVipPopup_Svip()
+        public void ShowVipPopup_Svip()
         {
             if (guestBindingRequired) return;
             if (adornerLogin != null)
@@ -462,7 +462,7 @@ namespace soldavik
             adornerLayer.Remove(adornerVip);
             adornerLayer.Add(adornerVip);
         }
-        public async void ShowOilPopup()//显示 充值中心
+        public void ShowOilPopup()//显示 充值中心
         {
             if (guestBindingRequired) return;
             if (adornerLogin != null)
