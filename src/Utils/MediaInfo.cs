@@ -23,7 +23,7 @@ namespace soldavik.Utils
                 return Convert.ToInt32(filesize);
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return 0;
             }
@@ -44,7 +44,7 @@ namespace soldavik.Utils
                 return elapsedSeconds;
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return 0;
             }

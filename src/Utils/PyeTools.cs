@@ -43,7 +43,7 @@ namespace soldavik.Utils
                 {
                     await wc.DownloadFileTaskAsync(url, filePaths);
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     MessageBox.Show("下载出错，请重新合成！");
                     return;

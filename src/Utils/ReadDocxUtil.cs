@@ -31,7 +31,7 @@ namespace soldavik.Utils
                     }
                     file.Close();
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     file.Close();
                     throw;

@@ -27,7 +27,7 @@ namespace soldavik.Utils
                 if ("" == value) return "";
                 return DesUtil.Decrypt(value, "KEY_HERE");
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return "";
             }
