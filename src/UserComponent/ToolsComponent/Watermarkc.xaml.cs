@@ -19,7 +19,7 @@ namespace soldavik.UserComponent.ToolsComponent
     /// </summary>
     public partial class Watermarkc : UserControl
     {
-        private string VudioUrl = "";
+        private string VideoUrl = "";
         private MainWindow _mainWindow = Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is MainWindow) as MainWindow;
         public Watermarkc()
         {
