@@ -24,7 +24,7 @@ namespace soldavik.UserComponent
         private void downloadNewVersionAPP(object sender, MouseButtonEventArgs e)
         {
             showMandatoryUpdatePopup.Visibility = Visibility.Hidden;
-            showDownloadPropress.Visibility = Visibility.Visible;
+            showDownloadProgress.Visibility = Visibility.Visible;
             showDownloadComplete.Visibility = Visibility.Hidden;
 
             WebClient wc = new WebClient();
@@ -58,12 +58,12 @@ namespace soldavik.UserComponent
             if (e.Error != null || e.Cancelled)
             {
                 showMandatoryUpdatePopup.Visibility = Visibility.Visible;
-                showDownloadPropress.Visibility = Visibility.Hidden;
+                showDownloadProgress.Visibility = Visibility.Hidden;
                 MessageBox.Show("下载失败，请重试：" + e.Error?.Message);
                 return;
             }
             showMandatoryUpdatePopup.Visibility = Visibility.Hidden;
-            showDownloadPropress.Visibility = Visibility.Hidden;
+            showDownloadProgress.Visibility = Visibility.Hidden;
             showDownloadComplete.Visibility = Visibility.Visible;
            
 
