@@ -301,11 +301,11 @@ namespace soldavik.UserComponent
                 mThread.Start();
 
 
-                int Verification_Code = 60;
+                int countdownSeconds = 60;
                 TextBlock block = sender as TextBlock;
-                string blockText = block.Text.ToString();
+                string blockText = block.Text;
                 block.IsEnabled = false;
-                for (int i = Verification_Code - 1; i >= 0; i--)
+                for (int i = countdownSeconds - 1; i >= 0; i--)
                 {
                     block.Text = $"重新获取({i}s)";
                     await Task.Delay(TimeSpan.FromSeconds(1));

@@ -463,11 +463,11 @@ public partial class UserInfoView : System.Windows.Controls.UserControl, System.
 
     private async void FlushVipInfo(object sender, System.Windows.RoutedEventArgs e)
     {
-        int Verification_Code = 5;
+        int countdownSeconds = 5;
 
         FlushUserInfo();
 
-        for (int i = Verification_Code - 1; i >= 0; i--)
+        for (int i = countdownSeconds - 1; i >= 0; i--)
         {
             flushVip.Content = i + "s";
             await Task.Delay(TimeSpan.FromSeconds(1));

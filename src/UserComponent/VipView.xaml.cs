@@ -326,7 +326,7 @@ namespace soldavik.UserComponent
                     noCoupon.Visibility = System.Windows.Visibility.Collapsed;
                     showCoupon.Visibility = System.Windows.Visibility.Visible;
 
-                    CouponValue.Text = APP.Coupon.ToString() ?? "";
+                    CouponValue.Text = APP.Coupon.ToString();
                     couponNum.Text = APP.Coupon.ToString() ?? "";
 
                 }
@@ -354,14 +354,14 @@ namespace soldavik.UserComponent
 
             if (model.VipInfoModels != null && model.VipInfoModels.Count > 0)
             {
-                var num = model.VipInfoModels.FirstOrDefault(product => product.IsLifetime);
-                if (num == null) return;
+                var lifetimeProduct = model.VipInfoModels.FirstOrDefault(product => product.IsLifetime);
+                if (lifetimeProduct == null) return;
 
-                OriginalPrice.Text = num.realprice;
+                OriginalPrice.Text = lifetimeProduct.realprice;
 
-                CouponPrice.Text = (Double.Parse(num.realprice) - APP.Coupon).ToString();
+                CouponPrice.Text = (Double.Parse(lifetimeProduct.realprice) - APP.Coupon).ToString();
 
-                CouponValue.Text = APP.Coupon.ToString() ?? "";
+                CouponValue.Text = APP.Coupon.ToString();
 
             }
 
