@@ -447,22 +447,22 @@ namespace soldavik.Views
         {
             //去掉左右中括号  
             string cTime = str.Substring(1, 8);
-            int cM = Convert.ToInt32(cTime.Split(':')[0]);
-            int cS = 0;
-            int GM = 0;
+            int minutes = Convert.ToInt32(cTime.Split(':')[0]);
+            int seconds = 0;
+            int milliseconds = 0;
             //继续解析秒  
             if (cTime.Split(':')[1].IndexOf(".") != -1)
             {
-                cS = Convert.ToInt32(cTime.Split(':')[1].Split('.')[0]);
-                GM = Convert.ToInt32(cTime.Split(':')[1].Split('.')[1]) * 10;
+                seconds = Convert.ToInt32(cTime.Split(':')[1].Split('.')[0]);
+                milliseconds = Convert.ToInt32(cTime.Split(':')[1].Split('.')[1]) * 10;
             }
             else
             {
-                cS = Convert.ToInt32(cTime.Split(':')[1]);
+                seconds = Convert.ToInt32(cTime.Split(':')[1]);
             }
-            Debug.WriteLine(cM.ToString() + "-" + cS.ToString() + "-" + GM.ToString() + "->" + new TimeSpan(0, 0, cM, cS, GM).TotalMilliseconds.ToString());
+            Debug.WriteLine(minutes.ToString() + "-" + seconds.ToString() + "-" + milliseconds.ToString() + "->" + new TimeSpan(0, 0, minutes, seconds, milliseconds).TotalMilliseconds.ToString());
             //返回解析结果  
-            return new TimeSpan(0, 0, cM, cS, GM);
+            return new TimeSpan(0, 0, minutes, seconds, milliseconds);
         }
 
         #region 删除作品
@@ -475,8 +475,8 @@ namespace soldavik.Views
                 return;
             }
             preDeleteWorksId = worksModel.id;
-            var st = MessageBox.Show("是否确定删除此作品？", "配音鱼", MessageBoxButton.YesNo);
-            switch (st)
+            var confirmResult = MessageBox.Show("是否确定删除此作品？", "配音鱼", MessageBoxButton.YesNo);
+            switch (confirmResult)
             {
                 case MessageBoxResult.Yes:
                     DeleteWorks(null, null);
