@@ -23,7 +23,7 @@ namespace soldavik.Views
         public DubbingAnchor()
         {
             InitializeComponent();
-            this.SizeChanged += MainWindow_SizeChanged;
+            this.SizeChanged += DubbingAnchor_SizeChanged;
             AnchorViewModel viewModel = new AnchorViewModel();
             DataContext = viewModel;
             Delegate_PlayAnchorStopped.Get += current => {
@@ -43,7 +43,7 @@ namespace soldavik.Views
             searchAnchorTextBox.Clear();
         }
 
-        private void MainWindow_SizeChanged(object sender, SizeChangedEventArgs e)
+        private void DubbingAnchor_SizeChanged(object sender, SizeChangedEventArgs e)
         {
             double windowWidth = this.ActualWidth;  // 获取窗口的实际宽度
             double windowHeight = this.ActualHeight;  // 获取窗口的实际高度
