@@ -244,7 +244,7 @@ namespace soldavik.UserComponent
             }));
         }
 
-        private void ClickAution(object sender, RoutedEventArgs e)
+        private void ClickAudition(object sender, RoutedEventArgs e)
         {
             if (UserInfo.GetSettingString("userid") == null || "" == UserInfo.GetSettingString("userid"))
             {

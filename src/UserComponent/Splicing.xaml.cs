@@ -69,7 +69,7 @@ namespace soldavik.UserComponent
                 TwoAudio.Text = Path.GetFileName(openFileDialog.FileName);
             }
         }
-        private async void ClickAution(object sender, RoutedEventArgs e)
+        private async void ClickAudition(object sender, RoutedEventArgs e)
         {
             if (UserInfo.GetSettingString("userid") == null || "" == UserInfo.GetSettingString("userid"))
             {

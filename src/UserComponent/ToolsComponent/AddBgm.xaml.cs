@@ -25,8 +25,8 @@ namespace soldavik.UserComponent.ToolsComponent
 
         private string AudioUrl = "";
 
-        private string AudioVolum = "1";
-        private string BgmVolum = "1";
+        private string AudioVolume = "1";
+        private string BgmVolume = "1";
 
         private int Delay = 0;
         private int Continuation = 0;
@@ -40,7 +40,7 @@ namespace soldavik.UserComponent.ToolsComponent
         }
 
         #region 
-        private async void ClickAution(object sender, RoutedEventArgs e)
+        private async void ClickAudition(object sender, RoutedEventArgs e)
         {
             // 快速检查登录状态
             if (UserInfo.GetSettingString("userid") == null || "" == UserInfo.GetSettingString("userid"))
@@ -83,7 +83,7 @@ namespace soldavik.UserComponent.ToolsComponent
             bool result = false;
             await Task.Run(() =>
             {
-                result = FFmpegUtil.AddBgm(SelectAudioUrl, SelectAudioUrl2, newFolderPath, AudioVolum, BgmVolum, Delay, musicSeconds);
+                result = FFmpegUtil.AddBgm(SelectAudioUrl, SelectAudioUrl2, newFolderPath, AudioVolume, BgmVolume, Delay, musicSeconds);
             });
 
             _mainWindow.CloseLoading();
@@ -152,7 +152,7 @@ namespace soldavik.UserComponent.ToolsComponent
 
                 await Task.Run( () =>
                 {
-                    result = FFmpegUtil.AddBgm(SelectAudioUrl, SelectAudioUrl2, SavePath, AudioVolum, BgmVolum, Delay, musicSeconds);
+                    result = FFmpegUtil.AddBgm(SelectAudioUrl, SelectAudioUrl2, SavePath, AudioVolume, BgmVolume, Delay, musicSeconds);
                 });
 
                 _mainWindow.CloseLoading();
@@ -245,16 +245,16 @@ namespace soldavik.UserComponent.ToolsComponent
         }
 
 
-        private void PauseOriVoiumChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
+        private void PauseOriVolumeChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            AudioVolum =((int) (audioSlider.Value)).ToString() ;
-            oriText.Text = AudioVolum + "倍";
+            AudioVolume = ((int)audioSlider.Value).ToString();
+            oriText.Text = AudioVolume + "倍";
         }
 
-        private void PauseBgmVoiumChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
+        private void PauseBgmVolumeChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            BgmVolum = ((int)(bgmSlider.Value)).ToString();
-            bgmText.Text = BgmVolum + "倍";
+            BgmVolume = ((int)bgmSlider.Value).ToString();
+            bgmText.Text = BgmVolume + "倍";
         }
 
         private void DelayChanged(object sender, RoutedPropertyChangedEventArgs<double> e)

@@ -47,7 +47,7 @@ namespace soldavik.UserComponent.ToolsComponent
             Utils.PyeTools.DeleteMusicDirectory();
         }
         #region 
-        private async void ClickAution(object sender, RoutedEventArgs e)
+        private async void ClickAudition(object sender, RoutedEventArgs e)
         {
             // 快速检查登录状态
             if (Utils.UserInfo.GetSettingString("userid") == null || "" == Utils.UserInfo.GetSettingString("userid"))

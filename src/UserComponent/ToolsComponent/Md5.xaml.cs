@@ -18,7 +18,7 @@ namespace soldavik.UserComponent.ToolsComponent
 {
     public partial class Md5 : UserControl
     {
-        private string SelectVidioUrl = "";
+        private string SelectVideoUrl = "";
         MainWindow _mainWindow = Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is MainWindow) as MainWindow;
         public Md5()
         {
@@ -36,7 +36,7 @@ namespace soldavik.UserComponent.ToolsComponent
             bool? result = openFileDialog.ShowDialog();
             if (result.Value)
             {
-                SelectVidioUrl = openFileDialog.FileName;
+                SelectVideoUrl = openFileDialog.FileName;
                 OneAudio.Text = Path.GetFileName(openFileDialog.FileName);
             }
         }
@@ -56,12 +56,12 @@ namespace soldavik.UserComponent.ToolsComponent
                 _mainWindow.ShowVipPopup(null, null);
                 return;
             }
-            if (SelectVidioUrl == "")
+            if (SelectVideoUrl == "")
             {
                 MessageBox.Show("请先选择视频...");
                 return;
             }
-            string fileNameNoExt = Path.GetFileNameWithoutExtension(SelectVidioUrl);
+            string fileNameNoExt = Path.GetFileNameWithoutExtension(SelectVideoUrl);
             Microsoft.Win32.SaveFileDialog saveFileDialog = new Microsoft.Win32.SaveFileDialog();
             saveFileDialog.FileName = fileNameNoExt + "_md5修改.mp4";
             saveFileDialog.DefaultExt = ".mp4";
@@ -74,7 +74,7 @@ namespace soldavik.UserComponent.ToolsComponent
                 bool ExportResult = false;
                 await Task.Run(() =>
                 {
-                    ExportResult = FFmpegUtil.Md5(SelectVidioUrl, SavePath);
+                    ExportResult = FFmpegUtil.Md5(SelectVideoUrl, SavePath);
                 });
                 _mainWindow.CloseLoading();
                 if (ExportResult) { MessageBox.Show("导出完成！"); } else { MessageBox.Show("生成失败！"); }

@@ -26,7 +26,7 @@ namespace soldavik.UserComponent.ToolsComponent
             PyeTools.DeleteMusicDirectory();
         }
 
-        private async void ClickAution(object sender, RoutedEventArgs e)
+        private async void ClickAudition(object sender, RoutedEventArgs e)
         {
             if (UserInfo.GetSettingString("userid") == null || "" == UserInfo.GetSettingString("userid")) { 
                 if (!GuestLogin.EnsureLoggedInSync()) {

@@ -49,7 +49,7 @@ namespace soldavik.UserComponent.ToolsComponent
             }
         }
 
-        private async void ClickAution(object sender, RoutedEventArgs e)
+        private async void ClickAudition(object sender, RoutedEventArgs e)
         {
             if (UserInfo.GetSettingString("userid") == null || "" == UserInfo.GetSettingString("userid")) {
                 if (!GuestLogin.EnsureLoggedInSync()) {

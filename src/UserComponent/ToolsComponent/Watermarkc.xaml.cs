@@ -25,7 +25,7 @@ namespace soldavik.UserComponent.ToolsComponent
         {
             InitializeComponent();
         }
-        private void ClickAution(object sender, RoutedEventArgs e)
+        private void ClickCopyLink(object sender, RoutedEventArgs e)
         {
             if (UserInfo.GetSettingString("userid") == null || "" == UserInfo.GetSettingString("userid"))
             {
