@@ -177,7 +177,7 @@ namespace soldavik.Common
                 LineAnchorDetailVersion = GrayControl["AnchorDetailVersion"].ToString();
                 UserInfo.UpdateSettingString("LineAnchorDetailVersion", LineAnchorDetailVersion);
             }
-            string LocalAnchorDetailVersion = UserInfo.GetSettingString("LocalAnchorDetailVersion").ToString();
+            string LocalAnchorDetailVersion = UserInfo.GetSettingString("LocalAnchorDetailVersion");
             Collection<DubbingAnchorModel> dubbingAnchorModels = new Collection<DubbingAnchorModel>();
             JObject anchorDatas = await RequestApi.getAnchorDatas(null);
             //为了解决国内可能获取不到主播的信息情况，内置一份主播信息列表。
