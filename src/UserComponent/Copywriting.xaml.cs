@@ -270,7 +270,7 @@ namespace soldavik.UserComponent {
                 
                 this.ChangeLoadingStatus_Copywriting("3", "0");
                 this.ChangeResultShowStatus_Copywriting("3", "1");
-                this.importCopywritingOfText_text.Text = string.Join(Environment.NewLine, new string[] { fileContent });
+                this.importCopywritingOfText_text.Text = fileContent;
             }
         }
 
