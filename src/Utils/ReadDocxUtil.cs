@@ -13,19 +13,18 @@ namespace soldavik.Utils
         /// <returns></returns>
         public static string ReadFileContentDoc(string filePath)
         {
-            string path = filePath;
             string text = "";
-            if (File.Exists(path))
+            if (File.Exists(filePath))
             {
-                FileStream file = new FileStream(path, FileMode.Open, FileAccess.Read);
+                FileStream file = new FileStream(filePath, FileMode.Open, FileAccess.Read);
                 try
                 {
                     //读取docx文件
                     XWPFDocument docx = new XWPFDocument(file);
                     //获取word所有内容
-                    var myDocument = docx.Paragraphs;
+                    var paragraphs = docx.Paragraphs;
                     //逐段读取docx文件中的段落，每段后面增加一个br标签，不然会出现格式的问题
-                    foreach (var item in myDocument)
+                    foreach (var item in paragraphs)
                     {
                         text += item.ParagraphText + "<br>&nbsp&nbsp";
                     }
