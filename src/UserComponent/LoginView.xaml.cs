@@ -34,29 +34,24 @@ namespace soldavik.UserComponent
         MainWindow _mainWindow = Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is MainWindow) as MainWindow;
         private System.Windows.Threading.DispatcherTimer timer = null;
         private System.Windows.Threading.DispatcherTimer timer_appLogin = null;
-        private System.Windows.Threading.DispatcherTimer timer_60 = null;
-        private System.Windows.Threading.DispatcherTimer timer_60_appLogin = null;
+        private System.Windows.Threading.DispatcherTimer timer_expire = null;
+        private System.Windows.Threading.DispatcherTimer timer_expire_appLogin = null;
         private bool accountLoginInProgress;
 
         public LoginView()
         {
             InitializeComponent();
 
-            string UserId = soldavik.Utils.UserInfo.GetSettingString("userid");
-
             this.Loaded += Login_Loaded;
             this.Unloaded += (sender, e) => { Timer_AllStop(); Timer_AllStop_APP(); };
             timer = new System.Windows.Threading.DispatcherTimer();
             timer.Interval = TimeSpan.FromMilliseconds(4000);
             timer.Tick += new EventHandler(async (s, ee) => {
-                Console.WriteLine(11111);
                 if (wxLoginQrcode == null) return;
                 JObject loginInfo = await GetWxLoginInfo(wxLoginQrcode["ticket"].ToString(), wxLoginQrcode["senceid"].ToString());
                 var openid = loginInfo["openid"].ToString();
                 var unionid = loginInfo["unionid"].ToString();
-                Console.WriteLine("aa" + openid);
-                Console.WriteLine("bb" + unionid);
-                if (loginInfo["openid"].ToString() != "" && loginInfo["unionid"].ToString() != "")
+                if (openid != "" && unionid != "")
                 {
                     Application.Current.Dispatcher.Invoke(() =>
                     {
@@ -65,7 +60,7 @@ namespace soldavik.UserComponent
                             timer.Stop();
                         }
 
-                        thirdPartyLogin(loginInfo["openid"].ToString(), loginInfo["unionid"].ToString());
+                        thirdPartyLogin(openid, unionid);
                     });
                 }
             });
@@ -139,18 +134,18 @@ namespace soldavik.UserComponent
                 }
             });
 
-            timer_60 = new System.Windows.Threading.DispatcherTimer();
-            timer_60.Interval = TimeSpan.FromMilliseconds(180000);
-            timer_60.Tick += new EventHandler(async (s, ee) =>
+            timer_expire = new System.Windows.Threading.DispatcherTimer();
+            timer_expire.Interval = TimeSpan.FromMilliseconds(180000);
+            timer_expire.Tick += new EventHandler(async (s, ee) =>
             {
                 loginUrl_expire.Visibility = System.Windows.Visibility.Visible;
                 url_wxLogin = "";
                 Timer_AllStop();
             });
 
-            timer_60_appLogin = new System.Windows.Threading.DispatcherTimer();
-            timer_60_appLogin.Interval = TimeSpan.FromMilliseconds(180000);
-            timer_60_appLogin.Tick += new EventHandler(async (s, ee) =>
+            timer_expire_appLogin = new System.Windows.Threading.DispatcherTimer();
+            timer_expire_appLogin.Interval = TimeSpan.FromMilliseconds(180000);
+            timer_expire_appLogin.Tick += new EventHandler(async (s, ee) =>
             {
                 loginUrl_expire_app.Visibility = System.Windows.Visibility.Visible;
                 Clear_appLoginQrcode();
@@ -176,7 +171,7 @@ namespace soldavik.UserComponent
                     var url = "https://mp.weixin.qq.com/cgi-bin/showqrcode?ticket=" + wxLoginQrcode["ticket"].ToString();
                     loginUrl.Source = new BitmapImage(new Uri(url));
                     url_wxLogin = url;
-                    timer_60.Start();
+                    timer_expire.Start();
                     loginUrl_expire.Visibility = System.Windows.Visibility.Hidden;
                 }
                 else
@@ -474,7 +469,7 @@ namespace soldavik.UserComponent
             loginUrl.Visibility = System.Windows.Visibility.Visible;
             loginUrl_expire.Visibility = Visibility.Hidden;
             timer.Start();
-            timer_60.Start();
+            timer_expire.Start();
         }
 
         private async void refreshAppLoginUrl(object sender, System.Windows.Input.MouseButtonEventArgs e)
@@ -494,9 +489,9 @@ namespace soldavik.UserComponent
             {
                 timer_appLogin.Stop();
             }
-            if (timer_60_appLogin != null)
+            if (timer_expire_appLogin != null)
             {
-                timer_60_appLogin.Stop();
+                timer_expire_appLogin.Stop();
             }
         }
 
@@ -509,9 +504,9 @@ namespace soldavik.UserComponent
             {
                 timer.Stop();
             }
-            if (timer_60 != null)
+            if (timer_expire != null)
             {
-                timer_60.Stop();
+                timer_expire.Stop();
             }
         }
         public void Timer_Stop()
@@ -569,7 +564,7 @@ namespace soldavik.UserComponent
                     loginUrl_app.Source = img;
                     url_appLogin = img;
 
-                    timer_60_appLogin.Start();
+                    timer_expire_appLogin.Start();
                     loginUrl_expire_app.Visibility = System.Windows.Visibility.Hidden;
                 }
                 else
