@@ -29,33 +29,7 @@ namespace soldavik.UserComponent {
 
         private void Copywriting_Loaded(object sender, RoutedEventArgs e) {
             this.ClearText();
-            string userId = UserInfo.GetSettingString("userid");
-            string vipStatus = UserInfo.GetSettingString("vipstatus");
-            if (userId == "" || userId == null) {
-                this.PaintNumText.Visibility = Visibility.Collapsed;
-                this.PaintNumText2.Visibility = Visibility.Collapsed;
-                this.PaintNumText3.Visibility = Visibility.Collapsed;
-                this.PaintNumText4.Visibility = Visibility.Visible;
-            } else if (vipStatus != "1") {
-                this.PaintNumText.Visibility = Visibility.Collapsed;
-                this.PaintNumText2.Visibility = Visibility.Collapsed;
-                this.PaintNumText3.Visibility = Visibility.Visible;
-                this.PaintNumText4.Visibility = Visibility.Collapsed;
-            } else {
-                this.PaintNumText.Visibility = Visibility.Visible;
-                this.PaintNumText2.Visibility = Visibility.Visible;
-                this.PaintNumText3.Visibility = Visibility.Collapsed;
-                this.PaintNumText4.Visibility = Visibility.Collapsed;
-                string time_now = System.DateTime.Now.ToString("d");
-                string extractCount = UserInfo.GetSettingString("extractCount");
-                if (extractCount == null || extractCount == "") {
-                    return;
-                }
-                string[] extractCountParts = extractCount.Split('|');
-                if (extractCountParts[0] == time_now && extractCountParts[2] == UserInfo.GetSettingString("userid")) {
-                    this.PaintNumText.Text = "今天剩余提取次数：" + (20 - Convert.ToInt32(extractCountParts[1])).ToString() + "次";
-                }
-            }
+            this.ChangeStatus();
         }
 
         private void ClearText() {
@@ -612,7 +586,7 @@ namespace soldavik.UserComponent {
                 this.PaintNumText2.Visibility = Visibility.Collapsed;
                 this.PaintNumText3.Visibility = Visibility.Collapsed;
                 this.PaintNumText4.Visibility = Visibility.Visible;
-            } else if (UserInfo.GetSettingString("vipstatus") != "1") {
+            } else if (vipStatus != "1") {
                 this.PaintNumText.Visibility = Visibility.Collapsed;
                 this.PaintNumText2.Visibility = Visibility.Collapsed;
                 this.PaintNumText3.Visibility = Visibility.Visible;
