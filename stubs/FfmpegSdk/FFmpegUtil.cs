@@ -1,5 +1,6 @@
 // Stand-in for FfmpegSdk (no package served): each tool runs the ffmpeg on PATH and
-// answers true only when ffmpeg exited 0 and wrote the output file.
+// answers true only when ffmpeg exited 0 and wrote the output file; a run that encodes
+// nothing (e.g. a cut past the end) makes ffmpeg exit 1 through -abort_on empty_output.
 using System;
 using System.Diagnostics;
 using System.Globalization;
@@ -77,6 +78,8 @@ namespace FfmpegSdk
                 };
                 info.ArgumentList.Add("-nostdin");
                 info.ArgumentList.Add("-y");
+                info.ArgumentList.Add("-abort_on");
+                info.ArgumentList.Add("empty_output");
                 foreach (string arg in args) info.ArgumentList.Add(arg);
                 using (var process = Process.Start(info))
                 {
