@@ -123,7 +123,7 @@ namespace soldavik.Api
             };
 
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12; // 手动指定协议类型
-            HttpClient client = new HttpClient(handler);
+            using HttpClient client = new HttpClient(handler);
 
             String requestParamJsonString = JsonConvert.SerializeObject(requestParamPlaintext);
 
@@ -195,7 +195,7 @@ namespace soldavik.Api
                 String timestamp = GetParameterValue(parameter, "t");
 
                 Uri requestUri = new Uri(requestUrl);
-                HttpClient client = new HttpClient();
+                using HttpClient client = new HttpClient();
 
                 String requestParamJsonString = JsonConvert.SerializeObject(requestParamPlaintext);
 
@@ -303,9 +303,10 @@ namespace soldavik.Api
 
                 return data;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                _mainWindow.CloseLoading();
+                Log.log("（接口异常）cmd=" + cmd + " url=" + requestUrl + " 错误=" + ex.Message);
+                _mainWindow?.CloseLoading();
                 return null;
             }
         }
@@ -324,7 +325,7 @@ namespace soldavik.Api
                 String timestamp = GetParameterValue(parameter, "t");
 
                 Uri requestUri = new Uri(requestUrl);
-                HttpClient client = new HttpClient();
+                using HttpClient client = new HttpClient();
 
                 String requestParamJsonString = JsonConvert.SerializeObject(requestParamPlaintext);
 
@@ -339,9 +340,10 @@ namespace soldavik.Api
                 JObject result_ = (JObject)JsonConvert.DeserializeObject(result);
                 return result_;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                _mainWindow.CloseLoading();
+                Log.log("（接口异常）cmd=" + cmd + " url=" + requestUrl + " 错误=" + ex.Message);
+                _mainWindow?.CloseLoading();
                 return null;
             }
         }
@@ -363,7 +365,7 @@ namespace soldavik.Api
                 Uri requestUri = new Uri(requestUrl);
 
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12; // 手动指定协议类型
-                HttpClient client = new HttpClient();
+                using HttpClient client = new HttpClient();
 
                 String requestParamJsonString = JsonConvert.SerializeObject(requestParamPlaintext);
 
@@ -398,9 +400,10 @@ namespace soldavik.Api
                 JArray data = (JArray)result_["data"];
                 return data;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                _mainWindow.CloseLoading();
+                Log.log("（接口异常）cmd=" + cmd + " url=" + requestUrl + " 错误=" + ex.Message);
+                _mainWindow?.CloseLoading();
                 return null;
             }
         }

@@ -23,7 +23,7 @@ namespace soldavik.Api
             {
                 Proxy = null
             };
-            var client = new HttpClient(handler);
+            using var client = new HttpClient(handler);
             string requestParamJsonString = JsonConvert.SerializeObject(requestParamPlaintext);
             Console.WriteLine("requestUrl---" + requestUrl);
             Console.WriteLine("requestParamJsonString---" + requestParamJsonString);
@@ -110,7 +110,7 @@ namespace soldavik.Api
             {
                 Proxy = null
             };
-            var client = new HttpClient(handler);
+            using var client = new HttpClient(handler);
             string requestParamJsonString = JsonConvert.SerializeObject(requestParamPlaintext);
             string machineId = UserInfo.GetSettingString("machineId");
             //取出字符  动态加密key
@@ -146,7 +146,7 @@ namespace soldavik.Api
         public static async Task<JObject> requestWorks(string requestUrl, string cmd, JObject param)
         {
             JObject requestParamPlaintext = Param.requestParam(cmd, param);
-            var client = new HttpClient();
+            using var client = new HttpClient();
             string requestParamJsonString = JsonConvert.SerializeObject(requestParamPlaintext);
             string securityKey = "my" + requestUrl.Replace("c=", "|").Split('|')[1].Split('&')[0] + "wi";
             string requestParamCiphertext = DesUtil.Encrypt(requestParamJsonString, securityKey);
@@ -172,7 +172,7 @@ namespace soldavik.Api
         public static async Task<JObject> requestAdvertisement(string requestUrl, string cmd, JObject param)
         {
             JObject requestParamPlaintext = Param.requestParam(cmd, param);
-            var client = new HttpClient();
+            using var client = new HttpClient();
 
             string requestParamJsonString = JsonConvert.SerializeObject(requestParamPlaintext);
 
@@ -190,7 +190,7 @@ namespace soldavik.Api
             {
                 Proxy = null
             };
-            var client = new HttpClient(handler);
+            using var client = new HttpClient(handler);
             string requestParamJsonString = JsonConvert.SerializeObject(requestParamPlaintext);
             string machineId = UserInfo.GetSettingString("machineId");
             string aeskey = machineId[3].ToString() + machineId[7].ToString() + machineId[11].ToString() + machineId[15].ToString();
@@ -222,7 +222,7 @@ namespace soldavik.Api
         public static async Task<JObject> requestCopywriting(string requestUrl, string cmd, JObject param, string key)
         {
             JObject requestParamPlaintext = Param.requestParam(cmd, param);
-            var client = new HttpClient();
+            using var client = new HttpClient();
 
             string requestParamJsonString = JsonConvert.SerializeObject(requestParamPlaintext);
 
