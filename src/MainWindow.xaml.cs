@@ -249,9 +249,9 @@ namespace soldavik
 
                 string mandatory = (newversioncode.Split('|')[1]);
 
-                int newVersion = int.Parse(version.Replace(".", ""));
+                Version newVersion = new Version(version);
 
-                int currentVersion = int.Parse(Common.APP.CurrentVersion.Replace(".", ""));
+                Version currentVersion = new Version(Common.APP.CurrentVersion);
 
                 if (currentVersion < newVersion)
                 {

@@ -165,8 +165,8 @@ public partial class SetView : UserControl
             string newVersionCode = grayControl["newversioncode"]!.ToString();
             string latestVersion  = newVersionCode.Split('|')[0];
             string mandatory      = newVersionCode.Split('|')[1];
-            int    newVersion     = int.Parse(latestVersion.Replace(".", ""));
-            int    localVersion   = int.Parse(APP.CurrentVersion.Replace(".", ""));
+            Version newVersion    = new Version(latestVersion);
+            Version localVersion  = new Version(APP.CurrentVersion);
             if (localVersion < newVersion)
             {
                 _mainWindow!.ShowUpdate(latestVersion, mandatory);
