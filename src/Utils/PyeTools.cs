@@ -38,7 +38,7 @@ namespace soldavik.Utils
             {
                 string filePaths = saveFileDialog.FileName;
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
-                WebClient wc = new WebClient();
+                using WebClient wc = new WebClient();
                 try
                 {
                     await wc.DownloadFileTaskAsync(url, filePaths);

@@ -131,8 +131,8 @@ namespace soldavik.Utils
         {
 
             string sql = "select * from anchor_collection where anchorType = " + (int)DBAnchorType.Anchor_Common +" order by id desc";
-            SQLiteCommand command = new SQLiteCommand(sql, m_dbConnection);
-            SQLiteDataReader dataReader = command.ExecuteReader();
+            using SQLiteCommand command = new SQLiteCommand(sql, m_dbConnection);
+            using SQLiteDataReader dataReader = command.ExecuteReader();
 
             Collection<CollectionModel> collections = new Collection<CollectionModel>();
 
@@ -157,8 +157,8 @@ namespace soldavik.Utils
         {
 
             string sql = "select * from anchor_collection where anchorType = " + (int)DBAnchorType.Anchor_Emotion + " order by id desc";
-            SQLiteCommand command = new SQLiteCommand(sql, m_dbConnection);
-            SQLiteDataReader dataReader = command.ExecuteReader();
+            using SQLiteCommand command = new SQLiteCommand(sql, m_dbConnection);
+            using SQLiteDataReader dataReader = command.ExecuteReader();
 
             Collection<CollectionModel> collections = new Collection<CollectionModel>();
 
