@@ -9,7 +9,7 @@ namespace soldavik.Utils
         {
             string mCodeValue = getCpu() + GetDiskVolumeSerialNumber();
 
-            string mID = mCodeValue.Substring(0, 24);
+            string mID = mCodeValue.PadRight(24, '0').Substring(0, 24);
 
             return mID;
         }
@@ -56,7 +56,7 @@ namespace soldavik.Utils
              foreach ( ManagementObject mo in cpus)
               {
 
-                  cpu = mo.Properties["Processorid"].Value.ToString();
+                  cpu = mo.Properties["Processorid"].Value?.ToString();
 
                   break;
 
