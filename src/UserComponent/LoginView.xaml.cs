@@ -178,6 +178,7 @@ namespace soldavik.UserComponent
                 {
                     loginUrl.Source = new BitmapImage(new Uri(url_wxLogin));
                     loginUrl_expire.Visibility = System.Windows.Visibility.Hidden;
+                    timer_expire.Start();
                 }
                 
                 loading.Visibility = System.Windows.Visibility.Hidden;
@@ -631,11 +632,15 @@ namespace soldavik.UserComponent
             QRCodeData qrCodeData = qrGenerator.CreateQrCode(url, QRCodeGenerator.ECCLevel.Q);
             // 创建QRCode对象  
             QRCode qrCode = new QRCode(qrCodeData);
-            Bitmap qrCodeImage = qrCode.GetGraphic(100);
+            using Bitmap qrCodeImage = qrCode.GetGraphic(100);
             IntPtr hBitmap = qrCodeImage.GetHbitmap();
             ImageSource imageSource = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            DeleteObject(hBitmap);
             return imageSource;
         }
+
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
 
 
     }

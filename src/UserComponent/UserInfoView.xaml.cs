@@ -465,6 +465,7 @@ public partial class UserInfoView : System.Windows.Controls.UserControl, System.
     {
         int countdownSeconds = 5;
 
+        flushVip.IsEnabled = false;
         FlushUserInfo();
 
         for (int i = countdownSeconds - 1; i >= 0; i--)
@@ -474,6 +475,7 @@ public partial class UserInfoView : System.Windows.Controls.UserControl, System.
         }
 
         flushVip.Content = "刷新会员";
+        flushVip.IsEnabled = true;
     }
 
     public async void FlushUserInfo()

@@ -655,6 +655,7 @@ namespace soldavik.UserComponent
                 catch (Exception e)
                 {
                     code_url = e.Message;
+                    payStatus.Text = "获取支付二维码失败，请点击二维码重试";
                 }
 
             }
