@@ -142,7 +142,7 @@ namespace soldavik.UserComponent {
             OpenFileDialog dialog = new OpenFileDialog();
             dialog.Title = "配音鱼-选择音视频文件";
             dialog.RestoreDirectory = true;
-            dialog.Multiselect = true;
+            dialog.Multiselect = false;
             dialog.Filter = "音视频文件|*.mp3;*.mp4;*.wav;*.aac;*.opus";
 
             if ((bool)dialog.ShowDialog()) {
@@ -342,6 +342,8 @@ namespace soldavik.UserComponent {
         }
 
         public async void DescribeTaskStatus(string taskId, string type) {
+            // 每个查询各用一个标志：链接与音视频同时查询时，先结束的不让另一个的计时器停在半途
+            bool isQuerying = true;
             DispatcherTimer timer = new DispatcherTimer();
             timer.Interval = TimeSpan.FromMilliseconds(1000);
             timer.Tick += async (s, e) => {
@@ -436,6 +438,9 @@ namespace soldavik.UserComponent {
 
                 } catch {
                     timer.Stop();
+                    isQuerying = false;
+                    ChangeLoadingStatus_Copywriting(type, "0");
+                    MessageBox.Show(GetParseFailureMessage(taskResult), "");
                 }
             };
 
