@@ -69,7 +69,7 @@ namespace soldavik.UserComponent
             Microsoft.Win32.OpenFileDialog openFileDialog = new Microsoft.Win32.OpenFileDialog();
             openFileDialog.Title = "配音鱼选择音频";
             openFileDialog.RestoreDirectory = true;
-            openFileDialog.Multiselect = true;
+            openFileDialog.Multiselect = false;
             openFileDialog.Filter = "mp3文件|*.mp3";
             if (openFileDialog.ShowDialog() == true)
             {
@@ -361,7 +361,7 @@ namespace soldavik.UserComponent
         }
         public bool CheckAudioDevice()
         {
-            var enumerator = new NAudio.CoreAudioApi.MMDeviceEnumerator();
+            using var enumerator = new NAudio.CoreAudioApi.MMDeviceEnumerator();
             var endpoints = enumerator.EnumerateAudioEndPoints(
                 NAudio.CoreAudioApi.DataFlow.Render,
                 NAudio.CoreAudioApi.DeviceState.Active);
@@ -409,11 +409,11 @@ namespace soldavik.UserComponent
 
         private void ClickStart(object sender, MouseButtonEventArgs e)
         {
-            startTime.Text = (Convert.ToInt32(lblPosition.Text.Split(':')[0]) * 60 + Convert.ToInt32(lblPosition.Text.Split(':')[1])).ToString();
+            startTime.Text = ((int)TimeSpan.FromMilliseconds(sliderProgress.Value).TotalSeconds).ToString();
         }
         private void ClickEnd(object sender, MouseButtonEventArgs e)
         {
-            endTime.Text = (Convert.ToInt32(lblPosition.Text.Split(':')[0]) * 60 + Convert.ToInt32(lblPosition.Text.Split(':')[1])).ToString();
+            endTime.Text = ((int)TimeSpan.FromMilliseconds(sliderProgress.Value).TotalSeconds).ToString();
         }
     }
 }

@@ -41,7 +41,7 @@ namespace soldavik.UserComponent
             Microsoft.Win32.OpenFileDialog openFileDialog = new Microsoft.Win32.OpenFileDialog();
             openFileDialog.Title = "配音鱼选择音频";
             openFileDialog.RestoreDirectory = true;
-            openFileDialog.Multiselect = true;
+            openFileDialog.Multiselect = false;
             openFileDialog.Filter = "mp3文件|*.mp3";
             if (openFileDialog.ShowDialog() == true)
             {
@@ -61,7 +61,7 @@ namespace soldavik.UserComponent
             Microsoft.Win32.OpenFileDialog openFileDialog = new Microsoft.Win32.OpenFileDialog();
             openFileDialog.Title = "配音鱼选择音频";
             openFileDialog.RestoreDirectory = true;
-            openFileDialog.Multiselect = true;
+            openFileDialog.Multiselect = false;
             openFileDialog.Filter = "mp3文件|*.mp3";
             if (openFileDialog.ShowDialog() == true)
             {

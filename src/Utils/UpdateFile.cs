@@ -22,7 +22,7 @@ namespace soldavik.Utils
             Microsoft.Win32.OpenFileDialog fileDialog = new Microsoft.Win32.OpenFileDialog();
             fileDialog.Title = "配音鱼" + fileFormatString;
             fileDialog.RestoreDirectory = true;
-            fileDialog.Multiselect = true;
+            fileDialog.Multiselect = false;
             fileDialog.Filter = Type + "文件|*." + Type;
             if (fileDialog.ShowDialog() == true)
             {

@@ -207,7 +207,7 @@ namespace soldavik.UserComponent.ToolsComponent
             Microsoft.Win32.OpenFileDialog openFileDialog = new Microsoft.Win32.OpenFileDialog();
             openFileDialog.Title = "配音鱼选择音频";
             openFileDialog.RestoreDirectory = true; // 是否恢复到上次打开的文件夹 
-            openFileDialog.Multiselect = true;      // 允许同时选择多个文件
+            openFileDialog.Multiselect = false;     // 只选一个文件
             openFileDialog.Filter = "mp3文件|*.mp3";
 
             if (openFileDialog.ShowDialog() == true)

@@ -37,7 +37,7 @@ namespace soldavik.UserComponent.ToolsComponent
             Microsoft.Win32.OpenFileDialog openFileDialog = new Microsoft.Win32.OpenFileDialog();
             openFileDialog.Title = "配音鱼选择视频";
             openFileDialog.RestoreDirectory = true; // 是否恢复到上次打开的文件夹 
-            openFileDialog.Multiselect = true;      // 允许同时选择多个文件
+            openFileDialog.Multiselect = false;     // 只选一个文件
             openFileDialog.Filter = "mp4文件|*.mp4";
 
             if (openFileDialog.ShowDialog() == true)

@@ -31,7 +31,7 @@ namespace soldavik.UserComponent.ToolsComponent
             Microsoft.Win32.OpenFileDialog openFileDialog = new Microsoft.Win32.OpenFileDialog();
             openFileDialog.Title = "配音鱼选择视频";
             openFileDialog.RestoreDirectory = true;
-            openFileDialog.Multiselect = true;
+            openFileDialog.Multiselect = false;
             openFileDialog.Filter = "mp4文件|*.mp4";
             bool? result = openFileDialog.ShowDialog();
             if (result.Value)
