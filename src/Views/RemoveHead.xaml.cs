@@ -69,6 +69,9 @@ namespace soldavik.Views
         private void Close(object sender, RoutedEventArgs e)
         {
             _device?.Stop();
+            _device?.Dispose();
+            _reader?.Dispose();
+            _reader = null;
             _device = null;
             tryListen.Text = "修改试听";
 
@@ -97,6 +100,8 @@ namespace soldavik.Views
             try
             {
                 _device?.Stop();
+                _device?.Dispose();
+                _reader?.Dispose();
                 _device = null;
                 _device = new NAudio.Wave.WaveOutEvent();
                 _reader = new NAudio.Wave.MediaFoundationReader(cutdownUrl);
@@ -129,7 +134,7 @@ namespace soldavik.Views
 
         public bool CheckAudioDevice()
         {
-            NAudio.CoreAudioApi.MMDeviceEnumerator devEnum = new NAudio.CoreAudioApi.MMDeviceEnumerator();
+            using NAudio.CoreAudioApi.MMDeviceEnumerator devEnum = new NAudio.CoreAudioApi.MMDeviceEnumerator();
             NAudio.CoreAudioApi.MMDeviceCollection sources = devEnum.EnumerateAudioEndPoints(NAudio.CoreAudioApi.DataFlow.Render, NAudio.CoreAudioApi.DeviceState.Active);
             if (sources.Count > 0)
             {
@@ -222,8 +227,8 @@ namespace soldavik.Views
                 return false;
             }
 
-            double removeHead = double.Parse(removeHeadTB.Text);
-            double removeTail = double.Parse(removeTailTB.Text);
+            double removeHead = double.Parse(removeHeadTB.Text, CultureInfo.InvariantCulture);
+            double removeTail = double.Parse(removeTailTB.Text, CultureInfo.InvariantCulture);
             if (removeHead + removeTail > audioDuration)
             {
                 MessageBox.Show("去头时间和去尾时间大于音频时间");
@@ -236,8 +241,8 @@ namespace soldavik.Views
         {
             JObject param = new JObject();
             param.Add("mp3url", worksModel.url);
-            param.Add("startTime", 1000 * double.Parse(removeHeadTB.Text));
-            param.Add("endTime", 1000 * (audioDuration - double.Parse(removeTailTB.Text)));
+            param.Add("startTime", 1000 * double.Parse(removeHeadTB.Text, CultureInfo.InvariantCulture));
+            param.Add("endTime", 1000 * (audioDuration - double.Parse(removeTailTB.Text, CultureInfo.InvariantCulture)));
             param.Add("workType", "4");
 
             _mainWindow.ShowLoading("");
