@@ -468,7 +468,6 @@ namespace soldavik.Common
                         if (anchor != null)
                         {
                             anchors.Add(anchor);
-                            AnchorDatas.Add(anchor);
                         }
                     }
 
@@ -489,6 +488,7 @@ namespace soldavik.Common
                 foreach (AnchorTpyeModel tpyeModel in tpyeModels)
                 {
                     AnchorTpyesDatas.Add(tpyeModel);
+                    AnchorDatas.AddRange(tpyeModel.anchorDatas);
                 }
                 UserInfo.UpdateSettingString("AnchorDataList", JsonConvert.SerializeObject(AnchorDatas));
                 return true;

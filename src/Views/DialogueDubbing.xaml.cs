@@ -822,7 +822,7 @@ namespace soldavik.Views
         //判断可用音频设备，避免播放时，导致客户端奔溃
         public bool CheckAudioDevice()
         {
-            var mDevEnum = new NAudio.CoreAudioApi.MMDeviceEnumerator();
+            using var mDevEnum = new NAudio.CoreAudioApi.MMDeviceEnumerator();
             var enumerator = mDevEnum.EnumerateAudioEndPoints(NAudio.CoreAudioApi.DataFlow.Render, NAudio.CoreAudioApi.DeviceState.Active);
             if (enumerator.Count > 0)
             {

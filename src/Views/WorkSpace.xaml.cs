@@ -166,6 +166,7 @@ namespace soldavik.Views
                         MessageBox.Show(exception.Message);
                     }
                     DubbingAnchorModel selectedAnchor = anchorDataList.FirstOrDefault(anchor => anchor.id == anchorId && anchor.name == anchorName_);
+                    if (selectedAnchor == null) return;
                     dubbingAnchorModel = selectedAnchor;
                     // 设置隐藏的值
                     isEmotionAnchor = false;
@@ -330,7 +331,7 @@ namespace soldavik.Views
             {
                 tbk.TextEffects.Clear();
                 string strOriginBig = tbk.Text;
-                for (start = 0; start < strOriginBig.Length;)
+                for (int start = 0; start < strOriginBig.Length;)
                 {
                     int startIndex = strOriginBig.IndexOf("[", start);
                     int endIndex = strOriginBig.IndexOf("]", startIndex + 1);
@@ -488,7 +489,7 @@ namespace soldavik.Views
         }
         public void BackgroundMusic_Change(BackgroundMusicModel backgroundMusicModel_)
         {
-            backgroundMusicName.Text = "123";
+            backgroundMusicName.Text = backgroundMusicModel_.name;
             backgroundMusicModel = backgroundMusicModel_;
         }
         // 合成
@@ -623,7 +624,7 @@ namespace soldavik.Views
         public bool CheckAudioDevice()
         {
             // 检查是否存在音频渲染设备
-            var enumerator = new NAudio.CoreAudioApi.MMDeviceEnumerator();
+            using var enumerator = new NAudio.CoreAudioApi.MMDeviceEnumerator();
             var devices = enumerator.EnumerateAudioEndPoints(NAudio.CoreAudioApi.DataFlow.Render, NAudio.CoreAudioApi.DeviceState.Active);
 
             if (devices.Count > 0)
@@ -709,7 +710,7 @@ namespace soldavik.Views
             splitData = await SplitText();
             if (splitData == null)//文本拆分失败 
             {
-                ChangePlayStatus("1");
+                ChangePlayStatus("-1");
                 return;
             }
             bool isSynthSuccess = await Synth(true);

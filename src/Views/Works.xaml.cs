@@ -65,14 +65,17 @@ namespace soldavik.Views
         private void Works_Loaded(object sender, RoutedEventArgs e)
         {
             SelecteWorks();
-            Delegate_WorksPlayStopped.Get += (val) =>
-            {
-                mediaElement_MediaEnded(null, null);
-            };
+            Delegate_WorksPlayStopped.Get += Works_PlayStopped;
+        }
+
+        private void Works_PlayStopped(string val)
+        {
+            mediaElement_MediaEnded(null, null);
         }
 
         private void Works_Unloaded(object sender, RoutedEventArgs e)
         {
+            Delegate_WorksPlayStopped.Get -= Works_PlayStopped;
             Button_Click_1(null, null);
         }
 
@@ -301,6 +304,7 @@ namespace soldavik.Views
             {
                 Play(true);
                 dt.Start();
+                _device.PlaybackStopped -= Device_OnPlaybackStopped;
                 _device.PlaybackStopped += Device_OnPlaybackStopped;
                 _device.Play();
             }
@@ -327,7 +331,7 @@ namespace soldavik.Views
 
         public bool CheckAudioDevice()
         {
-            NAudio.CoreAudioApi.MMDeviceEnumerator DevEnum = new NAudio.CoreAudioApi.MMDeviceEnumerator();
+            using NAudio.CoreAudioApi.MMDeviceEnumerator DevEnum = new NAudio.CoreAudioApi.MMDeviceEnumerator();
             NAudio.CoreAudioApi.MMDeviceCollection DevCollection = DevEnum.EnumerateAudioEndPoints(NAudio.CoreAudioApi.DataFlow.Render, NAudio.CoreAudioApi.DeviceState.Active);
             if (DevCollection.Count > 0)
             {
@@ -419,7 +423,7 @@ namespace soldavik.Views
                 TimeSpan ts1 = new TimeSpan(DateTime1.Ticks);
                 TimeSpan ts2 = new TimeSpan(DateTime2.Ticks);
                 TimeSpan ts3 = ts1 - ts2;
-                dateDiff = ts3.Seconds + ts3.Milliseconds;
+                dateDiff = ts3.TotalMilliseconds;
             }
             catch
             {
