@@ -20,7 +20,6 @@ namespace soldavik.UserComponent {
 
     public partial class Copywriting : System.Windows.Controls.UserControl {
         private MainWindow _mainWindow = Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is MainWindow) as MainWindow;
-        private bool isQuerying = false;
 
         public Copywriting() {
             this.InitializeComponent();
@@ -101,7 +100,6 @@ namespace soldavik.UserComponent {
                             JObject parseData = (JObject)JsonConvert.DeserializeObject(result_);
                             string taskId = parseData["taskId"].ToString();
 
-                            this.isQuerying = true;
                             this.DescribeTaskStatus(taskId, "1");
                         } else {
                             MessageBox.Show(GetParseFailureMessage(apires_));
@@ -191,7 +189,6 @@ namespace soldavik.UserComponent {
                         string result_ = DesUtil.Decrypt(apires_["data"].ToString(), "YOUR_DES_KEY_B");
                         JObject parseData = (JObject)JsonConvert.DeserializeObject(result_);
                         string taskId = parseData["taskId"].ToString();
-                        this.isQuerying = true;
                         this.DescribeTaskStatus(taskId, "2");
                     } else {
                         MessageBox.Show("解析失败");
@@ -342,7 +339,7 @@ namespace soldavik.UserComponent {
         }
 
         public async void DescribeTaskStatus(string taskId, string type) {
-            // 每个查询各用一个标志：链接与音视频同时查询时，先结束的不让另一个的计时器停在半途
+            // 每个查询各用一个标志：链接与音视频同时查询时，先结束的不会让另一个的计时器停在半途
             bool isQuerying = true;
             DispatcherTimer timer = new DispatcherTimer();
             timer.Interval = TimeSpan.FromMilliseconds(1000);
